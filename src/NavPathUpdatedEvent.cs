@@ -1,0 +1,9 @@
+using Meldelin;
+using UnityEngine;
+
+namespace IslandDefence
+{
+	public class NavPathUpdatedEvent : Meldelin.Event
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IslandDefence
+{
+    public class RemoveLastPathBlockerEvent : Meldelin.Event
+    {
+        
+    }
+}

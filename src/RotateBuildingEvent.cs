@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IslandDefence
+{
+    public class RotateBuildingEvent : Meldelin.Event
+    {
+		
+    }
+}

@@ -1,0 +1,15 @@
+namespace IslandDefence
+{
+    /// <summary>
+    /// Published to select which guide article is shown.
+    /// </summary>
+    public class SetCurrentArticleEvent : Meldelin.Event
+    {
+        public GuideArticle Article;
+
+        public SetCurrentArticleEvent(GuideArticle a)
+        {
+            Article = a;
+        }
+    }
+}

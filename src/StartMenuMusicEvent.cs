@@ -1,0 +1,11 @@
+using Meldelin;
+
+namespace IslandDefence
+{
+	/// <summary>
+	/// Carries no data. Subscribers react only to its type.
+	/// </summary>
+	public class StartMenuMusicEvent : Event
+	{
+	}
+}
