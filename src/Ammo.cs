@@ -72,7 +72,7 @@ namespace IslandDefence
 				}
 			}
 
-			if (TravelSound != global::SoundEffectName.None)
+			if (TravelSound != SoundEffectName.None)
 			{
 				travelSound = SoundEffectManager.CreateLoopAudioSource (TravelSound);
 				travelSound.transform.parent = transform;

@@ -250,7 +250,7 @@ namespace IslandDefence
 		/// Checks a square of 2 * radius + 1 cells on a side. For sea it requires every cell at or
 		/// below SEA_LEVEL; otherwise each must be within maxHeightVariance of the centre height.
 		/// </summary>
-		public static bool IsAreaFlatEnough(int mapX, int mapZ, int radius, float maxHeightVariance, bool isSea = false)
+		public static bool IsAreaFlatEnough(int mapX, int mapZ, int radius, float maxHeightVariance = 0f, bool isSea = false)
 		{
 			int fromX = mapX - radius;
 			int toX = mapX + radius;

@@ -32,7 +32,7 @@ namespace IslandDefence
             HideModal();
         }
 
-        public static void ShowModal(string content, string okButtonText, UnityAction okButtonCallback, string cancelButtonText, UnityAction cancelButtonCallback)
+        public static void ShowModal(string content, string okButtonText, UnityAction okButtonCallback, string cancelButtonText, UnityAction cancelButtonCallback = null)
         {
             // Moved to the last sibling so it draws above everything else under the same parent.
             Singleton.Modal.transform.SetSiblingIndex(Singleton.Modal.transform.parent.childCount - 1);

@@ -124,12 +124,12 @@ namespace IslandDefence
                 if (depth > 14f)
                 {
                     canPlaceWithinMap = canPlaceOnGround && MapController.IsFlat(pos) &&
-                                        MapController.CanBuildAt(pos) == null;
+                                        MapController.CanBuildAt(pos, 1, 1) == null;
                 }
                 else
                 {
                     // Water
-                    canPlaceWithinMap = canPlaceOnWater && MapController.CanBuildAt(pos) == null;
+                    canPlaceWithinMap = canPlaceOnWater && MapController.CanBuildAt(pos, 1, 1) == null;
                 }
 
                 if (this.BuildingBeingPlaced is ResourceHarvester rh)

@@ -101,11 +101,11 @@ namespace IslandDefence
 			return clipDictionary[effectIdentifier].Clip;
 		}
 
-		public static void PlaySound(SoundEffectName effectIdentifier, Vector3 target, bool is2d, float pitchVariance = 0.0f, bool scalePitch = false)
+		public static void PlaySound(SoundEffectName effectIdentifier, Vector3 target, bool is2d = true, float pitchVariance = 0.0f, bool scalePitch = false, bool forceCreate = false)
 		{
-			// Takes a pooled player, or creates a new one when the pool is empty, so the number of
-			// players can grow past MAX_SOUND_CLIPS.
-			OneShotSoundEffect effect = GetAudioSource();
+			// Takes a pooled player, or creates a new one when the pool is empty or forceCreate is
+			// set, so the number of players can grow past MAX_SOUND_CLIPS.
+			OneShotSoundEffect effect = GetAudioSource(forceCreate);
 			effect.Play(clipDictionary[effectIdentifier].Clip, target, is2d, pitchVariance, scalePitch, clipDictionary[effectIdentifier].Volume);
 		}
 
@@ -188,9 +188,9 @@ namespace IslandDefence
 			}
 		}
 
-		private static OneShotSoundEffect GetAudioSource()
+		private static OneShotSoundEffect GetAudioSource(bool forceCreate = false)
 		{
-			if (soundEffectPool.Count > 0)
+			if (soundEffectPool.Count > 0 && !forceCreate)
 			{
 				return soundEffectPool.Dequeue();
 			}

@@ -1,0 +1,84 @@
+using UnityEngine;
+
+namespace Meldelin
+{
+    /// <summary>
+    /// Small helpers shared by the game's scripts: names, random picks, layer masks and the mouse
+    /// raycast.
+    /// </summary>
+    public static class Utilities
+    {
+        private const string CLONE_SUFFIX = "(Clone)";
+
+        /// <summary>
+        /// The object's name with every "(Clone)" that Instantiate added removed, e.g.
+        /// "Tank(Clone)" gives "Tank".
+        /// </summary>
+        public static string GetNameWithoutClone(this GameObject gameObject)
+        {
+            return gameObject.name.Replace(CLONE_SUFFIX, string.Empty);
+        }
+
+        /// <summary>
+        /// One element picked uniformly at random (UnityEngine.Random); the default value for an
+        /// empty or null array.
+        /// </summary>
+        public static T SelectRandomlyFromArray<T>(T[] array)
+        {
+            if (array == null || array.Length == 0)
+            {
+                return default(T);
+            }
+
+            return array[Random.Range(0, array.Length)];
+        }
+
+        /// <summary>
+        /// The mask that contains exactly the named layers; unknown names add nothing.
+        /// </summary>
+        public static int GetCollisionMask(params string[] layers)
+        {
+            int mask = 0;
+            foreach (string layer in layers)
+            {
+                int index = LayerMask.NameToLayer(layer);
+                if (index >= 0)
+                {
+                    mask |= 1 << index;
+                }
+            }
+
+            return mask;
+        }
+
+        /// <summary>
+        /// Despite its name, this returns the mask that reaches only the named layer (the same as
+        /// GetCollisionMask(layer)), because that is how both callers use it: ConstructionManager
+        /// ORs two of them so building placement rays hit Ground | Water, and CloudGenerator uses
+        /// it so the mouse ray and overlap reach only the Cloud layer. An inverted mask would make
+        /// the placement ray hit everything and the cloud ray hit everything but clouds.
+        /// </summary>
+        public static int GetLayerMaskForAllExcept(string layer)
+        {
+            return GetCollisionMask(layer);
+        }
+
+        /// <summary>
+        /// Casts a ray from Camera.main through Input.mousePosition against the layers in
+        /// layerMask (all layers by default). Returns false, with an empty hit, when nothing is
+        /// hit or there is no main camera.
+        /// </summary>
+        public static bool RaycastMousePosition(out RaycastHit hitInfo, int layerMask = ~0)
+        {
+            Camera camera = Camera.main;
+            if (camera == null)
+            {
+                hitInfo = default(RaycastHit);
+                return false;
+            }
+
+            Ray ray = camera.ScreenPointToRay(Input.mousePosition);
+            return Physics.Raycast(ray, out hitInfo, Mathf.Infinity, layerMask);
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using Meldelin;
+using UnityEngine;
+using Xunit;
+
+namespace IslandDefence.Tests
+{
+    public class PlayerTests : SceneTest
+    {
+        [Fact]
+        public void CreditsOnlyMoveInPlayAndAnOverdraftThrows()
+        {
+            LoadSettings();
+            new GameObject("Player", typeof(Player));
+            EventSystem.Publish(new ClearEverythingEvent());
+            Player.AddResources(100);
+            Assert.Equal(0, Player.Resources);
+
+            EventSystem.Publish(new StartGameEvent());
+            Assert.Equal(250, Player.Resources);
+            Assert.True(Player.CanAfford(250));
+            Assert.False(Player.CanAfford(251));
+
+            Assert.Throws<UnityException>(() => Player.RemoveResources(300));
+            Assert.Equal(250, Player.Resources);
+            Player.RemoveResources(50);
+            Assert.Equal(200, Player.Resources);
+
+            EventSystem.Publish(new WaveFinishedEvent());
+            Assert.Equal(350, Player.Resources);
+        }
+
+        [Fact]
+        public void ScoreAndWaveCreditsFollowTheTheme()
+        {
+            PlayerPrefs.SetInt(Constants.THEME_KEY, 2);
+            LoadSettings();
+            new GameObject("Player", typeof(Player));
+            EventSystem.Publish(new ClearEverythingEvent());
+            EventSystem.Publish(new StartGameEvent());
+
+            Player.AddScore(10);
+            EventSystem.Publish(new WaveFinishedEvent());
+
+            Assert.Equal(20, Player.PlayerScore);
+            Assert.Equal(250 + 75, Player.Resources);
+        }
+    }
+
+    public class PlayerSettingsTests : SceneTest
+    {
+        [Fact]
+        public void SavedValuesAreRestoredClampedAndThemesWrap()
+        {
+            PlayerPrefs.SetInt(Constants.PREFERRED_SHADOW_KEY, 9);
+            PlayerPrefs.SetInt(Constants.PREFERRED_CLOUD_KEY, -4);
+            PlayerPrefs.SetFloat(Constants.PREFERRED_MUSIC_VOLUME_KEY, 3f);
+            PlayerPrefs.SetFloat(Constants.PREFERRED_SOUND_VOLUME_KEY, 0.25f);
+            PlayerPrefs.SetInt(Constants.PREFERRED_EDGE_SCROLLING, 0);
+            PlayerPrefs.SetInt(Constants.PREFERRED_RESOLUTION_KEY, 0);
+
+            LoadSettings();
+
+            Assert.Equal(3, PlayerPrefs.GetInt(Constants.PREFERRED_SHADOW_KEY));
+            Assert.Equal(0, PlayerPrefs.GetInt(Constants.PREFERRED_CLOUD_KEY));
+            Assert.Equal(1f, PlayerSettings.MusicVolume);
+            Assert.Equal(0.25f, PlayerSettings.SoundEffectVolume);
+            Assert.False(PlayerSettings.EdgeScrolling);
+            Assert.Equal(Screen.resolutions[0].width, Screen.width);
+
+            EventSystem.Publish(new CycleThemeEvent(-1));
+            Assert.Equal(2, PlayerSettings.CurrentTheme);
+            EventSystem.Publish(new CycleThemeEvent(1));
+            Assert.Equal(0, PlayerSettings.CurrentTheme);
+            Assert.Equal(0, PlayerPrefs.GetInt(Constants.THEME_KEY));
+        }
+    }
+
+    public class WaveGeneratorTests : SceneTest
+    {
+        private static WaveDefinition Wave(int number)
+        {
+            SetStatic(typeof(EnemySpawnManager), "CurrentWaveNumber", number);
+            return WaveGenerator.GenerateWave();
+        }
+
+        private static IEnumerable<SpawnDefinition> All(WaveDefinition wave)
+        {
+            return (wave.GroundSpawns ?? new SpawnDefinition[0]).Concat(wave.AirSpawns ?? new SpawnDefinition[0]);
+        }
+
+        [Fact]
+        public void WavesGrowWithinLevelsAndKnownEnemies()
+        {
+            var ground = new[] { "Scout", "Tank", "Disruptor", "Dreadnought" };
+            var air = new[] { "Copter", "Jet", "StealthDrone", "FlyingFortress" };
+            int previous = 0;
+            for (int number = 0; number <= 60; number += 5)
+            {
+                WaveDefinition wave = Wave(number);
+                Assert.NotEmpty(wave.GroundSpawns);
+                Assert.All(wave.GroundSpawns, s => Assert.Contains(s.Name.ToString(), ground));
+                Assert.All(wave.AirSpawns ?? new SpawnDefinition[0], s => Assert.Contains(s.Name.ToString(), air));
+                Assert.All(All(wave), s => Assert.InRange(s.Level, 0, 4));
+                Assert.All(All(wave), s => Assert.True(s.SpawnTimeout > 0));
+                int total = All(wave).Count();
+                Assert.True(total >= previous, "wave " + number + " is smaller than the one before");
+                previous = total;
+            }
+            Assert.NotEmpty(Wave(10).AirSpawns);
+            Assert.True(All(Wave(40)).Sum(s => s.Level) > All(Wave(5)).Sum(s => s.Level));
+        }
+    }
+
+    public class StatManagerTests : SceneTest
+    {
+        [Fact]
+        public void KillAndCashAchievementsUnlockOnceAtTheirThresholds()
+        {
+            var unlocked = new List<string>();
+            var owner = new GameObject("Listener");
+            EventSystem.Subscribe<UnlockAchievementEvent>(e => unlocked.Add(e.AchievementName), owner);
+
+            for (int i = 0; i < 260; i++)
+            {
+                StatManager.OnEnemyDestroyed(10);
+            }
+            Assert.Equal(new[] { Constants.ACHIEVEMENT_100_ENEMIES, Constants.ACHIEVEMENT_250_ENEMIES }, unlocked);
+
+            unlocked.Clear();
+            StatManager.OnEnemyDestroyed(Constants.LOTS_OF_CASH_AMOUNT);
+            StatManager.OnEnemyDestroyed(10);
+            Assert.Equal(new[] { Constants.ACHIEVEMENT_LOTS_OF_CASH }, unlocked);
+            Assert.Equal(262, PlayerPrefs.GetInt(Constants.TOTAL_ENEMIES_DESTROYED_KEY));
+        }
+    }
+}

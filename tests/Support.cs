@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace IslandDefence.Tests
+{
+    /// <summary>
+    /// Each in-process test starts from an empty scene, a fresh data folder and zeroed log counters.
+    /// </summary>
+    public abstract class SceneTest : IDisposable
+    {
+        protected readonly string DataDir;
+
+        protected SceneTest()
+        {
+            DataDir = Path.Combine(Path.GetTempPath(), "id-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+            PlayerPrefs.Reload();
+            Host.ResetScene();
+            Debug.ErrorCount = Debug.ExceptionCount = Debug.WarningCount = 0;
+        }
+
+        public void Dispose()
+        {
+            Host.ResetScene();
+        }
+
+        protected static void Frames(int count, float dt = 1f / 30f)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Host.Step(dt);
+            }
+        }
+
+        /// <summary>Sets a static property with a non-public setter, as the game itself would.</summary>
+        protected static void SetStatic(Type type, string property, object value)
+        {
+            type.GetProperty(property, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, value);
+        }
+
+        /// <summary>PlayerSettings.OnGameLoaded, after dropping an earlier load's subscriptions.</summary>
+        protected static void LoadSettings()
+        {
+            FieldInfo singleton = typeof(PlayerSettings).GetField("Singleton", BindingFlags.NonPublic | BindingFlags.Static);
+            if (singleton.GetValue(null) is UnityEngine.Object previous)
+            {
+                UnityEngine.Object.DestroyImmediate(previous);
+            }
+            PlayerSettings.OnGameLoaded();
+        }
+    }
+}
