@@ -35,7 +35,7 @@ namespace Play
             }
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            UnityEngine.Debug.Logged = (level, message) => Console.WriteLine("[" + level + "] " + message);
+            UnityEngine.Debug.Logged = Log;
 
             SceneBuilder.Build();
             Frames(1);
@@ -48,6 +48,7 @@ namespace Play
                 {
                     continue;
                 }
+                FlushRepeats();
                 Console.WriteLine("> " + line);
                 if (line == "quit")
                 {
@@ -55,7 +56,9 @@ namespace Play
                 }
                 try
                 {
-                    Console.WriteLine(Run(line));
+                    string result = Run(line);
+                    FlushRepeats();
+                    Console.WriteLine(result);
                 }
                 catch (Exception e)
                 {
@@ -66,6 +69,33 @@ namespace Play
             // Tearing the scene down lets SteamManager shut the Steam stand-in down, which saves it.
             Host.ResetScene();
             return 0;
+        }
+
+        private static string lastLog;
+        private static int repeats;
+
+        /// <summary>A line logged again straight after itself is counted rather than printed again.</summary>
+        private static void Log(string level, string message)
+        {
+            string line = "[" + level + "] " + message;
+            if (line == lastLog)
+            {
+                repeats++;
+                return;
+            }
+            FlushRepeats();
+            Console.WriteLine(line);
+            lastLog = line;
+        }
+
+        private static void FlushRepeats()
+        {
+            if (repeats > 0)
+            {
+                Console.WriteLine("(the line above " + repeats + " more times)");
+            }
+            repeats = 0;
+            lastLog = null;
         }
 
         private static void Frames(int count)
@@ -214,10 +244,15 @@ namespace Play
 
         private static string TypeText(string rest)
         {
-            int split = rest.IndexOf(' ');
-            string path = split < 0 ? rest : rest.Substring(0, split);
-            string text = split < 0 ? "" : rest.Substring(split + 1);
-            GameObject go = Find(path, out string error);
+            // Names hold spaces, so the path is the longest leading part that names an object.
+            string path = rest, text = "", error = null;
+            GameObject go = null;
+            for (int split = rest.Length; split > 0 && go == null; split = rest.LastIndexOf(' ', split - 1))
+            {
+                path = rest.Substring(0, split);
+                text = split < rest.Length ? rest.Substring(split + 1) : "";
+                go = Find(path, out error);
+            }
             TMP_InputField field = go == null ? null : go.GetComponent<TMP_InputField>();
             if (field == null)
             {

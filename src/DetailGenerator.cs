@@ -106,6 +106,7 @@ namespace IslandDefence
     {
       CreateWhales();
       CreateTrees();
+      CreateBirds();
     }
 
     private void CreateWhales()

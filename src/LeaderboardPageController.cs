@@ -167,7 +167,7 @@ namespace IslandDefence
                 PreviousPageButton.interactable = pageRankOffset > 0;
                 // A full page means more may follow; a short page is treated as the last.
                 NextPageButton.interactable = results.Count == RESULTS_PER_PAGE;
-            }, pageRankOffset, pageRankOffset + RESULTS_PER_PAGE);
+            }, pageRankOffset + 1, pageRankOffset + RESULTS_PER_PAGE);
         }
     }
 }

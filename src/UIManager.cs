@@ -61,6 +61,7 @@ namespace IslandDefence
             EventSystem.Subscribe<ClearEverythingEvent>(OnClearEverything, this, false);
 
             EventSystem.Subscribe<PlayerSettingsLoadedEvent>(OnPlayerSettingsLoaded, this, false);
+            EventSystem.Subscribe<GameReadyStateChangedEvent>(OnGameReadyStateChanged, this, false);
         }
 
         // Update is called once per frame
@@ -762,6 +763,12 @@ namespace IslandDefence
         private void OnThemeUpdated(ThemeUpdatedEvent e)
         {
             UpdateThemeName();
+        }
+
+        private void OnGameReadyStateChanged(GameReadyStateChangedEvent e)
+        {
+            // A game can only start on a map with a complete enemy route.
+            NewGameMenu.transform.Find("Start Button").GetComponent<Button>().interactable = e.CanStartGame;
         }
 
         private void OnMapGenerated(MapGeneratedEvent e)
