@@ -185,11 +185,17 @@ namespace Play
         }
 
         /// <summary>The one active object whose full path ends with the given names.</summary>
-        private static GameObject Find(string path, out string error)
+        private static GameObject Find(string path, out string error, System.Type control = null)
         {
             string[] parts = path.Split('/');
             List<GameObject> found = Host.SceneObjects()
-                .Where(go => go.activeInHierarchy && PathMatches(go.transform, parts)).ToList();
+                .Where(go => go.activeInHierarchy && PathMatches(go.transform, parts)
+                    && (control == null || go.GetComponent(control) != null)).ToList();
+            // A name given in full wins over one matched by leaving out "(Clone)".
+            if (found.Count(go => go.name == parts[parts.Length - 1]) == 1)
+            {
+                found.RemoveAll(go => go.name != parts[parts.Length - 1]);
+            }
             error = found.Count == 0 ? "no active object at " + path
                 : found.Count > 1 ? found.Count + " active objects at " + path + ": "
                     + string.Join(", ", found.Take(5).Select(go => FullPath(go.transform)))
@@ -199,7 +205,7 @@ namespace Play
 
         private static string Click(string path)
         {
-            GameObject go = Find(path, out string error);
+            GameObject go = Find(path, out string error, typeof(Button));
             Button button = go == null ? null : go.GetComponent<Button>();
             if (go == null || button == null)
             {
@@ -251,7 +257,7 @@ namespace Play
             {
                 path = rest.Substring(0, split);
                 text = split < rest.Length ? rest.Substring(split + 1) : "";
-                go = Find(path, out error);
+                go = Find(path, out error, typeof(TMP_InputField));
             }
             TMP_InputField field = go == null ? null : go.GetComponent<TMP_InputField>();
             if (field == null)
@@ -269,7 +275,7 @@ namespace Play
             int split = rest.LastIndexOf(' ');
             string path = rest.Substring(0, split);
             string value = rest.Substring(split + 1);
-            GameObject go = Find(path, out string error);
+            GameObject go = Find(path, out string error, typeof(Selectable));
             if (go == null)
             {
                 return error;
@@ -298,7 +304,7 @@ namespace Play
         {
             string[] xz = rest.Split(' ');
             var top = new Vector3(Number(xz[0]), 1000f, Number(xz[1]));
-            Vector3 target = Physics.Raycast(new Ray(top, Vector3.down), out RaycastHit hit, 2000f, ~0)
+            Vector3 target = Physics.Raycast(new Ray(top, Vector3.down), out RaycastHit hit, 2000f, LayerMask.GetMask("Ground", "Water"))
                 ? hit.point : new Vector3(top.x, 0f, top.z);
             Input.mousePosition = Camera.main.WorldToScreenPoint(target);
             EventSystem.PointerOverUI = false;

@@ -86,7 +86,7 @@ namespace Play
                 n => new WavePreviewManager.WavePreviewSpriteDefinition
                 {
                     Name = n,
-                    PreviewImages = new[] { Resources.Placeholder<Sprite>(n) }
+                    PreviewImages = Array.ConvertAll(new[] { 0, 1, 2, 3, 4 }, level => Resources.Placeholder<Sprite>(n + " " + level))
                 }));
             Make("CloudGenerator", null, go =>
             {

@@ -285,6 +285,10 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The object itself is always searched; below it, children switched off themselves (and what
+        /// they hold) are left out unless includeInactive.
+        /// </summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
@@ -294,14 +298,13 @@ namespace UnityEngine
 
         private static void Collect<T>(Transform t, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy)
-            {
-                return;
-            }
             found.AddRange(t.gameObject.GetComponents<T>());
             foreach (Transform child in t.Children)
             {
-                Collect(child, includeInactive, found);
+                if (includeInactive || child.gameObject.activeSelf)
+                {
+                    Collect(child, includeInactive, found);
+                }
             }
         }
 
