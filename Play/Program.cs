@@ -37,6 +37,8 @@ namespace Play
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             UnityEngine.Debug.Logged = Log;
 
+            // The pointer starts in the middle of the screen, away from the edge-scrolling borders.
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             SceneBuilder.Build();
             Frames(1);
             TextReader input = file == null ? Console.In : new StreamReader(file);
@@ -347,6 +349,10 @@ namespace Play
             if (!(t is RectTransform))
             {
                 text.Append(" ").Append(t.position);
+                if (t.localScale != Vector3.one)
+                {
+                    text.Append(" scale ").Append(t.localScale);
+                }
             }
             foreach (Component c in t.GetComponents<Component>())
             {
