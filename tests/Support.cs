@@ -44,12 +44,33 @@ namespace IslandDefence.Tests
         /// <summary>PlayerSettings.OnGameLoaded, after dropping an earlier load's subscriptions.</summary>
         protected static void LoadSettings()
         {
+            DropSettingsSubscriptions();
+            PlayerSettings.OnGameLoaded();
+        }
+
+        private static void DropSettingsSubscriptions()
+        {
             FieldInfo singleton = typeof(PlayerSettings).GetField("Singleton", BindingFlags.NonPublic | BindingFlags.Static);
             if (singleton.GetValue(null) is UnityEngine.Object previous)
             {
                 UnityEngine.Object.DestroyImmediate(previous);
             }
-            PlayerSettings.OnGameLoaded();
+        }
+
+        /// <summary>The start's scene, started, with the map of the given code.</summary>
+        protected static void BuildScene(int mapCode)
+        {
+            DropSettingsSubscriptions();
+            Play.SceneBuilder.Build();
+            Frames(1);
+            MapGenerator.Seed = mapCode;
+            Frames(1);
+        }
+
+        protected static void Click(string path)
+        {
+            GameObject.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(1);
         }
     }
 }
