@@ -1,0 +1,92 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace IslandDefence.Tests
+{
+    /// <summary>
+    /// Playing: building, selection, waves, combat, speed, game over, camera and music, each played
+    /// through the start program on the map of code 112, whose sea route passes land at (214, 146).
+    /// </summary>
+    public class PlayJobTests
+    {
+        private const string NEW_GAME = "wait 3\nclick New Game\ntype Map Code Input 112\nclick Start Button\n";
+
+        private static PlayRun Play(params string[] commands)
+        {
+            return new PlayRun().Run(NEW_GAME + string.Join("\n", commands) + "\n");
+        }
+
+        [Fact]
+        public void BuildingShowsWhyASpotIsRefusedThenPlacesAndPays()
+        {
+            PlayRun run = Play("click Oil Platform", "point 150 100", "show Tooltip", "point 156 120", "show In-Game",
+                "press Cancel", "click Gun Tower", "point 150 100", "show Tooltip", "point 180 104", "show Tooltip",
+                "point 228 72", "show Tooltip", "point 214 146", "hold Multiplace", "press Select", "frames 1",
+                "show Tooltip", "point 194 114", "press Select", "release Multiplace", "frames 1", "show HUD",
+                "click Mining Laser", "click Path Blocker", "point 214 134", "show Tooltip", "press Cancel", "frames 1",
+                "world Placed Player Buildings", "show In-Game").AssertClean();
+
+            Assert.Contains("Must place on oil", run.After("show Tooltip"));
+            Assert.DoesNotContain("Tooltip", run.After("show In-Game"));
+            Assert.Contains("Must place on land", run.After("show Tooltip", 2));
+            Assert.Contains("Area not flat", run.After("show Tooltip", 3));
+            Assert.Contains("Cannot place on ore deposit", run.After("show Tooltip", 4));
+            Assert.Contains("Already occupied", run.After("show Tooltip", 5));
+            string hud = run.After("show HUD");
+            Assert.Contains("Resource Text | Text \"50\"", hud);
+            Assert.Contains("Tower Cap Text | Text \"2 / 20\"", hud);
+            Assert.Contains("Must place on sea", run.After("show Tooltip", 6));
+            string placed = run.After("world Placed Player Buildings");
+            Assert.Equal(2, Regex.Matches(placed, "\n  Gun Tower ").Count);
+            Assert.DoesNotContain("Mining Laser", placed);
+            Assert.DoesNotContain("Tooltip", run.After("show In-Game", 2));
+        }
+
+        [Fact]
+        public void ASelectedTowerShowsItsPanelUpgradesChangesPriorityAndSells()
+        {
+            PlayRun run = Play("click Gun Tower", "point 214 146", "press Select", "frames 1", "point 214 146", "frames 2",
+                "world Gun Tower/Model", "press Select", "frames 1", "show Building Info Panel", "hover Upgrade Button",
+                "show Bar 1", "leave Upgrade Button", "click Upgrade Button", "click Target Strongest Button",
+                "set Prioritise Disruptors Toggle true", "frames 1", "show Building Info Panel", "show HUD/Resource Text",
+                "point 214 146", "press Cancel", "frames 1", "show Canvas", "press Select", "click Sell Button", "frames 2",
+                "show HUD/Resource Text", "world Placed Player Buildings").AssertClean();
+
+            Assert.Contains("outline on", run.After("world Gun Tower/Model"));
+            string panel = run.After("show Building Info Panel");
+            Assert.Contains("Title | Text \"Gun Tower\"", panel);
+            Assert.Contains("Tier Icon | Image sprite=\"Tier 1\"", panel);
+            Assert.Matches("Sell Button .*\\n\\s+Amount \\| Text \"\\+75\"", panel);
+            Assert.Matches("Upgrade Button .*\\n\\s+Amount \\| Text \"75\"", panel);
+            Assert.Matches("Upgrade Difference Bar \\| Image sprite=\"Upgrade Difference Bar\" fill=0\\.[1-9]", run.After("show Bar 1"));
+            string upgraded = run.After("show Building Info Panel", 2);
+            Assert.Contains("Tier Icon | Image sprite=\"Tier 2\"", upgraded);
+            Assert.Contains("Target Strongest Button | Button interactable=false", upgraded);
+            Assert.Contains("Target First Button | Button interactable=true", upgraded);
+            Assert.Contains("Prioritise Disruptors Toggle | Toggle isOn=true", upgraded);
+            Assert.Contains("Text \"75\"", run.After("show HUD/Resource Text"));
+            Assert.DoesNotContain("Building Info Panel", run.After("show Canvas"));
+            Assert.Contains("Text \"207\"", run.After("show HUD/Resource Text", 2));
+            Assert.DoesNotContain("Gun Tower", run.After("world Placed Player Buildings"));
+        }
+
+        [Fact]
+        public void AWaveIsPreviewedFoughtAndPaidThenTheNextFollows()
+        {
+            PlayRun run = Play("show Sprite Preview Parent/Icons", "click Gun Tower", "point 214 146", "press Select",
+                "click Mining Laser", "point 228 72", "press Select", "click Speed Up Button", "wait 8", "world Enemies",
+                "wait 16", "show HUD", "wait 10", "show HUD", "world Enemies").AssertClean();
+
+            Assert.Contains("Amount | Text \"4\"", run.After("show Sprite Preview Parent/Icons"));
+            Assert.Equal(4, Regex.Matches(run.After("world Enemies"), "Scout\\(Clone\\)").Count);
+            string paid = run.After("show HUD");
+            Assert.Contains("Completion Bonus | Text \"150\"", paid);
+            Assert.Contains("Resource Bonus | Text \"30\"", paid);
+            Assert.Contains("Score Text | Text \"8\"", paid);
+            Assert.Contains("Resource Text | Text \"203\"", paid);
+            Assert.Contains("Lives Text | Text \"18\"", paid);
+            Assert.Contains("Wave Text | Text \"2\"", run.After("show HUD", 2));
+            Assert.Contains("Scout(Clone)", run.After("world Enemies", 2));
+        }
+    }
+}
