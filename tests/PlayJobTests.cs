@@ -88,5 +88,39 @@ namespace IslandDefence.Tests
             Assert.Contains("Wave Text | Text \"2\"", run.After("show HUD", 2));
             Assert.Contains("Scout(Clone)", run.After("world Enemies", 2));
         }
+
+        private static float GameTime(string waited)
+        {
+            return float.Parse(Regex.Match(waited, "game time ([\\d.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void SpeedButtonsAndKeysPauseMenuDialogsAndTheOverlay()
+        {
+            PlayRun run = Play("wait 1", "click Speed Up Button", "wait 1", "show HUD/Play Button", "press Normal Speed",
+                "wait 1", "show HUD/Play Button", "press Speed Up", "show HUD/Speed Up Button", "press Pause Menu",
+                "wait 1", "show Pause Menu", "click Pause Menu/Options Button", "show Menu", "press Pause Menu",
+                "show Pause Menu", "click Resume Button", "wait 1", "overlay", "show Pause Menu", "click Resume Button",
+                "click Gun Tower", "point 214 146", "press Select", "press Pause Menu", "click Restart Button",
+                "show Modal(Clone)/Modal", "click Confirm Button", "wait 1", "show HUD", "press Pause Menu",
+                "click Pause Menu/Main Menu Button", "click Confirm Button", "wait 1", "show Menu").AssertClean();
+
+            Assert.InRange(GameTime(run.After("wait 1", 2)) - GameTime(run.After("wait 1")), 2.5f, 3.5f);
+            Assert.Contains("Play Button | Button interactable=true", run.After("show HUD/Play Button"));
+            Assert.Contains("Play Button | Button interactable=false", run.After("show HUD/Play Button", 2));
+            Assert.InRange(GameTime(run.After("wait 1", 3)) - GameTime(run.After("wait 1", 2)), 0.9f, 1.1f);
+            Assert.Contains("Speed Up Button | Button interactable=false", run.After("show HUD/Speed Up Button"));
+            Assert.InRange(GameTime(run.After("wait 1", 4)) - GameTime(run.After("wait 1", 3)), 0f, 0.5f);
+            Assert.Contains("Resume Button | Button interactable=true", run.After("show Pause Menu"));
+            Assert.Contains("Options Menu(Clone)", run.After("show Menu"));
+            Assert.Contains("Resume Button", run.After("show Pause Menu", 2));
+            Assert.InRange(GameTime(run.After("wait 1", 5)) - GameTime(run.After("wait 1", 4)), 0.9f, 1.1f);
+            Assert.Contains("Resume Button", run.After("show Pause Menu", 3));
+            Assert.Contains("will restart from Wave 1", run.After("show Modal(Clone)/Modal"));
+            string restarted = run.After("show HUD");
+            Assert.Contains("Resource Text | Text \"250\"", restarted);
+            Assert.Contains("Tower Cap Text | Text \"0 / 20\"", restarted);
+            Assert.Contains("Main Menu(Clone)", run.After("show Menu", 2));
+        }
     }
 }
