@@ -31,18 +31,13 @@ namespace IslandDefence.Tests
             var listener = new GameObject("Listener");
             EventSystem.Subscribe<BuildingPlacedEvent>(e => placed = e.Target, listener);
             EventSystem.Publish(new StartConstructionEvent(Resources.Load<GameObject>("Prefabs/Buildings/" + name).GetComponent<Building>()));
-            Point(x, z);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, Mathf.Max(MapController.GetHeightAt(x, z), 14f), z));
+            UnityEngine.EventSystems.EventSystem.PointerOverUI = false;
+            Frames(1);
             Input.Press("Select");
             Frames(1);
             Object.DestroyImmediate(listener);
             return placed;
-        }
-
-        private static void Point(float x, float z)
-        {
-            Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, Mathf.Max(MapController.GetHeightAt(x, z), 14f), z));
-            UnityEngine.EventSystems.EventSystem.PointerOverUI = false;
-            Frames(1);
         }
 
         /// <summary>An enemy on the route, the given distance before its corner (213,157), sent on to the exit.</summary>
@@ -57,9 +52,27 @@ namespace IslandDefence.Tests
             return enemy;
         }
 
-        private static bool TooltipShows(string text)
+        /// <summary>Land cells a tower may take, found as they are asked for.</summary>
+        private static IEnumerable<Vector3> TowerSpots()
         {
-            return Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == text && t.gameObject.activeInHierarchy);
+            for (int x = 12; x < 372; x += 4)
+            {
+                for (int z = 12; z < 372; z += 4)
+                {
+                    var at = new Vector3(x, MapController.GetHeightAt((float)x, (float)z), z);
+                    if (at.y > MapGenerator.SEA_LEVEL && MapController.CanBuildAt(at, 2, 2) == null
+                        && !DetailGenerator.HasResourcesAtPosition(at, HarvestableResourceType.Ore, 2))
+                    {
+                        yield return at;
+                    }
+                }
+            }
+        }
+
+        /// <summary>A free deposit (deposits are placed at random on each generation of a map).</summary>
+        private static Vector3 FreeDeposit(List<GameObject> deposits)
+        {
+            return deposits.Select(d => d.transform.position).First(p => MapController.CanBuildAt(p, 2, 2) == null);
         }
 
         [Fact]
@@ -67,35 +80,33 @@ namespace IslandDefence.Tests
         {
             StartPlaying(2500);
             var towers = new List<Building>();
-            for (int x = 12; x < 372 && towers.Count < 20; x += 4)
+            IEnumerator<Vector3> spots = TowerSpots().GetEnumerator();
+            while (towers.Count < 20 && spots.MoveNext())
             {
-                for (int z = 12; z < 372 && towers.Count < 20; z += 4)
+                if (Build("Gun Tower", spots.Current.x, spots.Current.z) is Building tower)
                 {
-                    var at = new Vector3(x, MapController.GetHeightAt((float)x, (float)z), z);
-                    if (at.y > MapGenerator.SEA_LEVEL && MapController.CanBuildAt(at, 2, 2) == null
-                        && !DetailGenerator.HasResourcesAtPosition(at, HarvestableResourceType.Ore, 2)
-                        && Build("Gun Tower", x, z) is Building tower)
-                    {
-                        towers.Add(tower);
-                    }
+                    towers.Add(tower);
                 }
             }
             Assert.Equal(20, ConstructionManager.TowersBuilt);
             int credits = Player.Resources;
 
-            Assert.Null(Build("Gun Tower", 216, 132));
-            Assert.True(TooltipShows("Tower limit reached"));
+            Assert.True(spots.MoveNext());
+            Vector3 spot = spots.Current;
+            Assert.Null(Build("Gun Tower", spot.x, spot.z));
+            Assert.Contains(Object.FindObjectsOfType<TextMeshProUGUI>(), t => t.text == "Tower limit reached" && t.gameObject.activeInHierarchy);
             Assert.Equal(20, ConstructionManager.TowersBuilt);
             Assert.Equal(credits, Player.Resources);
 
             // Harvesters are not towers: the cap does not hold them back.
             EventSystem.Publish(new CancelConstructionEvent());
-            Assert.NotNull(Build("Mining Laser", 216, 144));
+            Vector3 ore = FreeDeposit(DetailGenerator.Ore);
+            Assert.NotNull(Build("Mining Laser", ore.x, ore.z));
 
             towers[0].Sell();
             Frames(1);
             Assert.Equal(19, ConstructionManager.TowersBuilt);
-            Assert.NotNull(Build("Gun Tower", 216, 132));
+            Assert.NotNull(Build("Gun Tower", spot.x, spot.z));
             Assert.Equal(20, ConstructionManager.TowersBuilt);
         }
 
@@ -124,17 +135,19 @@ namespace IslandDefence.Tests
             Player.AddResources(1000);
             tower.Upgrade();
             tower.Upgrade();
-            Assert.Equal(3, tower.CurrentUpgradeLevel);
             Assert.Equal(1075 - 150 - 250, Player.Resources);
+            // The last level: no further upgrade, whatever the credits.
             Assert.False(tower.CanUpgrade);
             tower.Upgrade();
+            Assert.Equal(3, tower.CurrentUpgradeLevel);
             Assert.Equal(675, Player.Resources);
             Assert.Equal(575, tower.GetSellAmount(true));
 
             tower.Sell();
             Assert.Equal(675 + 432, Player.Resources); // ceil(575 * 0.75)
 
-            Building laser = Build("Mining Laser", 216, 144);
+            Vector3 ore = FreeDeposit(DetailGenerator.Ore);
+            Building laser = Build("Mining Laser", ore.x, ore.z);
             Assert.Equal(1107 - 150, Player.Resources);
             laser.Sell();
             Assert.Equal(1107 - 150 + 113, Player.Resources); // ceil(150 * 0.75)
@@ -175,7 +188,8 @@ namespace IslandDefence.Tests
             mortar.Upgrade();
             mortar.Upgrade(); // 52 damage, splash 3 cells = 12 units
             Enemy target = Spawn("Tank", 4, 40f);
-            Enemy[] others = { Spawn("Tank", 4, 45f), Spawn("Tank", 4, 50f), Spawn("Tank", 4, 70f) };
+            // Behind it: two inside the splash, one just beyond it (its box still inside), one far off.
+            Enemy[] others = { Spawn("Tank", 4, 45f), Spawn("Tank", 4, 50f), Spawn("Tank", 4, 53f), Spawn("Tank", 4, 70f) };
 
             Ammo shell = null;
             for (int i = 0; i < 300 && shell == null; i++)
@@ -202,9 +216,9 @@ namespace IslandDefence.Tests
             {
                 float distance = Vector3.Distance(impact, at[e]);
                 float expected = distance < radius ? 52f * (radius - distance) / radius : 0f;
-                Assert.Equal(630f - expected, e.Health, 2);
+                Assert.True(Mathf.Abs(630f - expected - e.Health) < 0.01f, "an enemy " + distance + " from the impact has " + e.Health);
             }
-            Assert.True(others[0].Health < others[1].Health && others[1].Health < others[2].Health);
+            Assert.True(others[0].Health < others[1].Health && others[1].Health < others[3].Health);
             // The enemy hit directly takes the shell's damage once; splash skips it.
             Assert.Equal(630f - 52f, target.Health, 2);
         }
@@ -241,11 +255,11 @@ namespace IslandDefence.Tests
         public void HarvestersPayTheirWaveIncomeScaledByTheTheme()
         {
             StartPlaying(200);
-            Assert.NotNull(Build("Mining Laser", 216, 144)); // 30 a wave
-            Assert.NotNull(Build("Oil Platform", 264, 192)); // 40 a wave
+            Vector3 ore = FreeDeposit(DetailGenerator.Ore), oil = FreeDeposit(DetailGenerator.Oil);
+            Assert.NotNull(Build("Mining Laser", ore.x, ore.z)); // 30 a wave
+            Assert.NotNull(Build("Oil Platform", oil.x, oil.z)); // 40 a wave
             // A preview is subscribed too, but pays nothing until placed.
             EventSystem.Publish(new StartConstructionEvent(Resources.Load<GameObject>("Prefabs/Buildings/Mining Laser").GetComponent<Building>()));
-            Point(216, 144);
 
             var income = new List<int>();
             for (int theme = 0; theme < 3; theme++)

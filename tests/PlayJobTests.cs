@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -121,6 +122,48 @@ namespace IslandDefence.Tests
             Assert.Contains("Resource Text | Text \"250\"", restarted);
             Assert.Contains("Tower Cap Text | Text \"0 / 20\"", restarted);
             Assert.Contains("Main Menu(Clone)", run.After("show Menu", 2));
+        }
+
+        [Fact]
+        public void GameOverCountsUpOffersRetryAndMainMenuAndRecordsTheScore()
+        {
+            var commands = new System.Collections.Generic.List<string>
+            {
+                "click Gun Tower", "point 214 146", "press Select", "click Speed Up Button", "wait 25", "point 214 146",
+                "press Select", "click Sell Button", "wait 65"
+            };
+            for (int i = 0; i < 35; i++)
+            {
+                commands.Add("wait 1");
+                commands.Add("show Game Over Menu");
+            }
+            commands.AddRange(new[] { "click Retry Button", "frames 1", "show HUD", "click Speed Up Button", "wait 100" });
+            for (int i = 0; i < 20; i++)
+            {
+                commands.Add("wait 1");
+                commands.Add("click Main Menu Button");
+            }
+            commands.AddRange(new[] { "click Leaderboard", "wait 1", "show Rows" });
+            PlayRun run = Play(commands.ToArray()).AssertClean();
+
+            string[] screens = Regex.Split(run.Output, "> show Game Over Menu\n").Skip(1)
+                .Select(s => s.Substring(0, s.IndexOf("\n> "))).Where(s => s.StartsWith("Game Over Menu")).ToArray();
+            Assert.Contains(screens, s => s.Contains("Wave Reached | Text \"\""));
+            string final = screens.Last();
+            Assert.Contains("Wave Reached | Text \"3\"", final);
+            Assert.Contains("Final Score | Text \"12\"", final);
+            Assert.Contains("Map ID | Text \"112\"", final);
+            Assert.Contains("New Record Panel", final);
+            Assert.Contains("Retry Button | Button interactable=true", final);
+            string retried = run.After("show HUD");
+            Assert.Contains("Resource Text | Text \"250\"", retried);
+            Assert.Contains("Wave Text | Text \"1\"", retried);
+            Assert.Contains("clicked Canvas/Menu/Game Over Menu(Clone)/Main Menu Button", run.Output);
+            string rows = run.After("show Rows");
+            Assert.Contains("Seed | Text \"112\"", rows);
+            Assert.Contains("Score | Text \"12\"", rows);
+            string steam = System.IO.File.ReadAllText(System.IO.Path.Combine(run.DataDir, "steam.json"));
+            Assert.Contains("ACH_COMPLETE_A_GAME", steam);
         }
     }
 }

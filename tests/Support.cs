@@ -44,6 +44,8 @@ namespace IslandDefence.Tests
         /// <summary>PlayerSettings.OnGameLoaded, after dropping an earlier load's subscriptions.</summary>
         protected static void LoadSettings()
         {
+            // The water setting rebuilds the sea under World, as the scene has it.
+            new GameObject("World");
             DropSettingsSubscriptions();
             PlayerSettings.OnGameLoaded();
         }
