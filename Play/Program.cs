@@ -150,6 +150,7 @@ namespace Play
                 case "mouse":
                     string[] xy = rest.Split(' ');
                     Input.mousePosition = new Vector3(Number(xy[0]), Number(xy[1]), 0f);
+                    EventSystem.PointerOverUI = false;
                     return "pointer at screen " + Input.mousePosition;
                 case "show":
                     return Show(rest.Length == 0 ? "Canvas" : rest, true);

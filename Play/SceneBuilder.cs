@@ -107,7 +107,7 @@ namespace Play
                 controller.MoveAcceleration = 4f;
                 controller.MoveSpeed = 120f;
                 controller.VerticalMoveSpeedModifier = 1f;
-                controller.ZoomSpeed = 400f;
+                controller.ZoomSpeed = 8f;
                 controller.MinOrtho = 40f;
                 controller.MaxOrtho = 200f;
                 controller.RotateSpeed = 4f;

@@ -165,5 +165,46 @@ namespace IslandDefence.Tests
             string steam = System.IO.File.ReadAllText(System.IO.Path.Combine(run.DataDir, "steam.json"));
             Assert.Contains("ACH_COMPLETE_A_GAME", steam);
         }
+
+        private static Vector3Text Anchor(string world)
+        {
+            Match m = Regex.Match(world, "Camera Anchor \\(([-\\d.]+), [-\\d.]+, ([-\\d.]+)\\)");
+            return new Vector3Text(float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture),
+                float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        private struct Vector3Text
+        {
+            public readonly float X, Z;
+
+            public Vector3Text(float x, float z)
+            {
+                X = x;
+                Z = z;
+            }
+        }
+
+        [Fact]
+        public void TheCameraPansEdgeScrollsRotatesZoomsAndResets()
+        {
+            PlayRun run = Play("world Camera Anchor", "mouse 1919 540", "wait 0.5", "mouse 960 540", "wait 1",
+                "world Camera Anchor", "axis Vertical 1", "wait 0.5", "axis Vertical 0", "wait 1", "world Camera Anchor",
+                "axis Rotate Camera 1", "press Rotate Camera", "wait 2", "world Camera Anchor", "hold Zoom Camera Keys",
+                "axis Zoom Camera Keys -1", "wait 0.5", "release Zoom Camera Keys", "world Main Camera", "press Pause Menu",
+                "click Pause Menu/Main Menu Button", "click Confirm Button", "wait 2", "world Camera Anchor").AssertClean();
+
+            Vector3Text start = Anchor(run.After("world Camera Anchor")), scrolled = Anchor(run.After("world Camera Anchor", 2));
+            Vector3Text panned = Anchor(run.After("world Camera Anchor", 3));
+            Assert.Equal(192f, start.X);
+            Assert.True(scrolled.X > start.X + 10f, run.After("world Camera Anchor", 2));
+            Assert.True(panned.X > scrolled.X + 10f && panned.Z > scrolled.Z + 10f, run.After("world Camera Anchor", 3));
+            Assert.Matches("Main Camera \\(-108.00, 400.00, -108.00\\)", run.After("world Camera Anchor"));
+            Assert.DoesNotMatch("Main Camera \\(" + (panned.X - 300f).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture),
+                run.After("world Camera Anchor", 4));
+            Match size = Regex.Match(run.After("world Main Camera"), "orthographic size ([\\d.]+)");
+            Assert.InRange(float.Parse(size.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 40f, 190f);
+            Assert.Contains("Camera Anchor (192.00, 0.00, 192.00)", run.After("world Camera Anchor", 5));
+            Assert.Contains("orthographic size 200", run.After("world Camera Anchor", 5));
+        }
     }
 }
