@@ -180,6 +180,7 @@ namespace IslandDefence
 		{
 			if (target != null)
 			{
+				thingHit = target.gameObject;
 				target.TakeDamage (Damage);
 			}
 
@@ -205,7 +206,11 @@ namespace IslandDefence
 						//Linear drop off
 						float damageMultiple = hitDistance / splashSize;
 
-						enemy.TakeDamage (damageMultiple * Damage);
+						// The sweep also reaches enemies whose centre lies past the radius; they take nothing.
+						if (damageMultiple > 0f)
+						{
+							enemy.TakeDamage (damageMultiple * Damage);
+						}
 					}
 				}
 			}

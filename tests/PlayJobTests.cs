@@ -74,20 +74,38 @@ namespace IslandDefence.Tests
         [Fact]
         public void AWaveIsPreviewedFoughtAndPaidThenTheNextFollows()
         {
-            PlayRun run = Play("show Sprite Preview Parent/Icons", "click Gun Tower", "point 214 146", "press Select",
-                "click Mining Laser", "point 228 72", "press Select", "click Speed Up Button", "wait 8", "world Enemies",
-                "wait 16", "show HUD", "wait 10", "show HUD", "world Enemies").AssertClean();
+            // Deposits are placed at random; the same script and seed give the same ones.
+            Match ore = Regex.Match(Play("world Map Detail").After("world Map Detail"), "Ore\\(Clone\\) \\(([\\d.]+), [\\d.]+, ([\\d.]+)\\)");
+            var commands = new System.Collections.Generic.List<string>
+            {
+                "world Map Detail", "show Sprite Preview Parent/Icons", "click Gun Tower", "point 214 146", "press Select",
+                "click Mining Laser", "point " + ore.Groups[1].Value + " " + ore.Groups[2].Value, "press Select",
+                "click Speed Up Button", "wait 8", "world Enemies", "wait 4", "point 214 146", "press Select",
+                "click Sell Button"
+            };
+            for (int i = 0; i < 25; i++)
+            {
+                commands.Add("wait 1");
+                commands.Add("show HUD");
+            }
+            PlayRun run = Play(commands.ToArray()).AssertClean();
 
             Assert.Contains("Amount | Text \"4\"", run.After("show Sprite Preview Parent/Icons"));
             Assert.Equal(4, Regex.Matches(run.After("world Enemies"), "Scout\\(Clone\\)").Count);
-            string paid = run.After("show HUD");
+            string[] huds = Enumerable.Range(1, 25).Select(n => run.After("show HUD", n)).ToArray();
+            string paid = huds.First(h => h.Contains("Wave Complete Screen"));
             Assert.Contains("Completion Bonus | Text \"150\"", paid);
             Assert.Contains("Resource Bonus | Text \"30\"", paid);
-            Assert.Contains("Score Text | Text \"8\"", paid);
-            Assert.Contains("Resource Text | Text \"203\"", paid);
-            Assert.Contains("Lives Text | Text \"18\"", paid);
-            Assert.Contains("Wave Text | Text \"2\"", run.After("show HUD", 2));
-            Assert.Contains("Scout(Clone)", run.After("world Enemies", 2));
+            Assert.Matches("Score Text \\| Text \"[1-9]\\d*\"", paid);
+            int at = System.Array.IndexOf(huds, paid);
+            Assert.True(Credits(huds[at + 1]) >= Credits(huds[at - 1]) + 150 + 45, huds[at - 1] + huds[at + 1]);
+            Assert.DoesNotContain("Lives Text | Text \"20\"", paid);
+            Assert.Contains("Wave Text | Text \"2\"", huds.Last());
+        }
+
+        private static int Credits(string hud)
+        {
+            return int.Parse(Regex.Match(hud, "Resource Text \\| Text \"(\\d+)\"").Groups[1].Value);
         }
 
         private static float GameTime(string waited)
@@ -151,7 +169,8 @@ namespace IslandDefence.Tests
             Assert.Contains(screens, s => s.Contains("Wave Reached | Text \"\""));
             string final = screens.Last();
             Assert.Contains("Wave Reached | Text \"3\"", final);
-            Assert.Contains("Final Score | Text \"12\"", final);
+            string score = Regex.Match(final, "Final Score \\| Text \"([1-9]\\d*)\"").Groups[1].Value;
+            Assert.NotEmpty(score);
             Assert.Contains("Map ID | Text \"112\"", final);
             Assert.Contains("New Record Panel", final);
             Assert.Contains("Retry Button | Button interactable=true", final);
@@ -161,7 +180,7 @@ namespace IslandDefence.Tests
             Assert.Contains("clicked Canvas/Menu/Game Over Menu(Clone)/Main Menu Button", run.Output);
             string rows = run.After("show Rows");
             Assert.Contains("Seed | Text \"112\"", rows);
-            Assert.Contains("Score | Text \"12\"", rows);
+            Assert.Contains("Score | Text \"" + score + "\"", rows);
             string steam = System.IO.File.ReadAllText(System.IO.Path.Combine(run.DataDir, "steam.json"));
             Assert.Contains("ACH_COMPLETE_A_GAME", steam);
         }

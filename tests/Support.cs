@@ -18,7 +18,29 @@ namespace IslandDefence.Tests
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             PlayerPrefs.Reload();
             Host.ResetScene();
+            DropDestroyedSubscribers();
             Debug.ErrorCount = Debug.ExceptionCount = Debug.WarningCount = 0;
+        }
+
+        /// <summary>
+        /// A new scene starts without the subscriptions of the last scene's objects, even those kept
+        /// past their owner's end (static owners stay).
+        /// </summary>
+        private static void DropDestroyedSubscribers()
+        {
+            var all = (System.Collections.IDictionary)typeof(Meldelin.EventSystem)
+                .GetField("subscriptions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (System.Collections.IList list in all.Values)
+            {
+                for (int i = list.Count - 1; i >= 0; i--)
+                {
+                    object owner = list[i].GetType().GetField("Owner").GetValue(list[i]);
+                    if (owner is UnityEngine.Object o && o == null)
+                    {
+                        list.RemoveAt(i);
+                    }
+                }
+            }
         }
 
         public void Dispose()
@@ -71,7 +93,9 @@ namespace IslandDefence.Tests
 
         protected static void Click(string path)
         {
-            GameObject.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            int split = path.IndexOf('/');
+            GameObject.Find(path.Substring(0, split)).transform.Find(path.Substring(split + 1))
+                .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Frames(1);
         }
     }
