@@ -19,6 +19,8 @@ namespace IslandDefence.Tests
             PlayerPrefs.Reload();
             Host.ResetScene();
             DropDestroyedSubscribers();
+            // Each test draws the same numbers whatever ran before it.
+            UnityEngine.Random.InitState(1);
             Debug.ErrorCount = Debug.ExceptionCount = Debug.WarningCount = 0;
         }
 
