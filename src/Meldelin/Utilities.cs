@@ -38,17 +38,7 @@ namespace Meldelin
         /// </summary>
         public static int GetCollisionMask(params string[] layers)
         {
-            int mask = 0;
-            foreach (string layer in layers)
-            {
-                int index = LayerMask.NameToLayer(layer);
-                if (index >= 0)
-                {
-                    mask |= 1 << index;
-                }
-            }
-
-            return mask;
+            return LayerMask.GetMask(layers);
         }
 
         /// <summary>
