@@ -114,7 +114,11 @@ namespace IslandDefence.Tests
         public void UpgradesPayTheNextLevelAndSellingRefundsThreeQuartersOfAllPaid()
         {
             StartPlaying(0);
-            var tower = (Tower)Build("Gun Tower", 216, 132);
+            // The free land spot nearest the middle of the stretch the enemies stand on (deposits
+            // are placed at random, so a fixed spot may be taken).
+            Vector3 middle = RouteB + (RouteA - RouteB).normalized * 11f;
+            Vector3 spot = TowerSpots().OrderBy(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(middle.x, middle.z))).First();
+            var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
             Assert.Equal(150, Player.Resources);
             Assert.Equal(75, tower.GetSellAmount());
             Assert.Equal(100, tower.GetSellAmount(true));
@@ -157,7 +161,11 @@ namespace IslandDefence.Tests
         public void EachTargetPriorityPicksItsEnemyAmongThoseInRange()
         {
             StartPlaying(0);
-            var tower = (Tower)Build("Gun Tower", 216, 132);
+            // The free land spot nearest the middle of the stretch the enemies stand on (deposits
+            // are placed at random, so a fixed spot may be taken).
+            Vector3 middle = RouteB + (RouteA - RouteB).normalized * 11f;
+            Vector3 spot = TowerSpots().OrderBy(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(middle.x, middle.z))).First();
+            var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
             Enemy nearestExit = Spawn("Tank", 0, 2f);      // 90 health
             Enemy strongest = Spawn("Dreadnought", 0, 8f); // 450
             Enemy weakest = Spawn("Scout", 0, 14f);        // 16

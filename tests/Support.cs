@@ -19,8 +19,10 @@ namespace IslandDefence.Tests
             PlayerPrefs.Reload();
             Host.ResetScene();
             DropDestroyedSubscribers();
-            // Each test draws the same numbers whatever ran before it.
+            // Each test draws the same numbers whatever ran before it: birds, made once a process,
+            // are made again for the new scene as in a fresh start.
             UnityEngine.Random.InitState(1);
+            typeof(DetailGenerator).GetField("generatedBirds", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Debug.ErrorCount = Debug.ExceptionCount = Debug.WarningCount = 0;
         }
 
