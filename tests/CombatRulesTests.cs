@@ -69,6 +69,16 @@ namespace IslandDefence.Tests
             }
         }
 
+        /// <summary>
+        /// The free land spot nearest the route 11 units before its corner (213,157), where the
+        /// targeting test's enemies stand; deposits are placed at random, so a fixed spot may be taken.
+        /// </summary>
+        private static Vector3 SpotByTheRoute()
+        {
+            Vector3 middle = RouteB + (RouteA - RouteB).normalized * 11f;
+            return TowerSpots().OrderBy(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(middle.x, middle.z))).First();
+        }
+
         /// <summary>A free deposit (deposits are placed at random on each generation of a map).</summary>
         private static Vector3 FreeDeposit(List<GameObject> deposits)
         {
@@ -114,10 +124,7 @@ namespace IslandDefence.Tests
         public void UpgradesPayTheNextLevelAndSellingRefundsThreeQuartersOfAllPaid()
         {
             StartPlaying(0);
-            // The free land spot nearest the middle of the stretch the enemies stand on (deposits
-            // are placed at random, so a fixed spot may be taken).
-            Vector3 middle = RouteB + (RouteA - RouteB).normalized * 11f;
-            Vector3 spot = TowerSpots().OrderBy(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(middle.x, middle.z))).First();
+            Vector3 spot = SpotByTheRoute();
             var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
             Assert.Equal(150, Player.Resources);
             Assert.Equal(75, tower.GetSellAmount());
@@ -161,10 +168,7 @@ namespace IslandDefence.Tests
         public void EachTargetPriorityPicksItsEnemyAmongThoseInRange()
         {
             StartPlaying(0);
-            // The free land spot nearest the middle of the stretch the enemies stand on (deposits
-            // are placed at random, so a fixed spot may be taken).
-            Vector3 middle = RouteB + (RouteA - RouteB).normalized * 11f;
-            Vector3 spot = TowerSpots().OrderBy(p => Vector2.Distance(new Vector2(p.x, p.z), new Vector2(middle.x, middle.z))).First();
+            Vector3 spot = SpotByTheRoute();
             var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
             Enemy nearestExit = Spawn("Tank", 0, 2f);      // 90 health
             Enemy strongest = Spawn("Dreadnought", 0, 8f); // 450

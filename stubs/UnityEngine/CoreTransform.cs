@@ -139,7 +139,7 @@ namespace UnityEngine
                 rotation = worldRotation;
                 localScale = newParent == null ? worldScale : Div(worldScale, newParent.lossyScale);
             }
-            Host.ParentChanged(gameObject, wasActive);
+            Host.ActivationChanged(gameObject, wasActive);
         }
 
         internal void SetParentQuietly(Transform newParent)

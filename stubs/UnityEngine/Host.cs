@@ -247,12 +247,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Called after a reparent, with whether the object was active in the hierarchy before.</summary>
-        internal static void ParentChanged(GameObject go, bool wasActive)
-        {
-            ActivationChanged(go, wasActive);
-        }
-
         private static void Activate(GameObject go)
         {
             if (!go.activeSelf)
