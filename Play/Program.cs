@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using TMPro;
 using UnityEngine;
@@ -45,8 +46,9 @@ namespace Play
             string line;
             while (!Host.QuitRequested && (line = input.ReadLine()) != null)
             {
-                line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
+                int comment = line.IndexOf('#');
+                line = (comment < 0 ? line : line.Substring(0, comment)).Trim();
+                if (line.Length == 0)
                 {
                     continue;
                 }
@@ -123,14 +125,14 @@ namespace Play
                     Frames(int.Parse(rest));
                     return "ran " + rest + " frames";
                 case "click":
-                    return Click(rest);
+                    return InFrame(() => Click(rest));
                 case "hover":
                 case "leave":
-                    return Hover(rest, command == "hover");
+                    return InFrame(() => Hover(rest, command == "hover"));
                 case "type":
-                    return TypeText(rest);
+                    return InFrame(() => TypeText(rest));
                 case "set":
-                    return Set(rest);
+                    return InFrame(() => Set(rest));
                 case "press":
                     Input.Press(rest);
                     Frames(1);
@@ -163,6 +165,29 @@ namespace Play
                 default:
                     return "unknown command: " + command;
             }
+        }
+
+        /// <summary>
+        /// Runs one frame with a UI action inside it, where the engine's UI event system acts: after the
+        /// frame's Starts, before the scripts' Update. Returns what the action said.
+        /// </summary>
+        private static string InFrame(Func<string> action)
+        {
+            string result = null;
+            ExceptionDispatchInfo thrown = null;
+            Host.Step(FRAME, () =>
+            {
+                try
+                {
+                    result = action();
+                }
+                catch (Exception e)
+                {
+                    thrown = ExceptionDispatchInfo.Capture(e);
+                }
+            });
+            thrown?.Throw();
+            return result;
         }
 
         private static float Number(string text)
@@ -220,7 +245,6 @@ namespace Play
             }
             EventSystem.PointerOverUI = true;
             button.onClick.Invoke();
-            Frames(1);
             return "clicked " + FullPath(go.transform);
         }
 
@@ -247,7 +271,6 @@ namespace Play
                     handler.OnPointerExit(data);
                 }
             }
-            Frames(1);
             return (enter ? "hovering " : "left ") + FullPath(go.transform);
         }
 
@@ -269,7 +292,6 @@ namespace Play
             }
             field.text = text;
             field.onEndEdit.Invoke(text);
-            Frames(1);
             return "typed \"" + text + "\" into " + FullPath(go.transform);
         }
 
@@ -299,7 +321,6 @@ namespace Play
             {
                 return path + " is not a toggle, slider or dropdown";
             }
-            Frames(1);
             return "set " + FullPath(go.transform) + " to " + value;
         }
 
@@ -312,6 +333,11 @@ namespace Play
             Input.mousePosition = Camera.main.WorldToScreenPoint(target);
             EventSystem.PointerOverUI = false;
             Frames(1);
+            // The game's own rays come from the camera, so a hill in front may take the pointer.
+            if (Meldelin.Utilities.RaycastMousePosition(out hit, LayerMask.GetMask("Ground", "Water")))
+            {
+                target = hit.point;
+            }
             return "pointer over " + target + " (screen " + Input.mousePosition + ")";
         }
 

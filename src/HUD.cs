@@ -96,7 +96,7 @@ namespace IslandDefence
             // Sums what every placed harvester yields per wave; zero harvesters give a bonus of 0.
             foreach (ResourceHarvester h in ConstructionManager.PlacedHarvesters)
             {
-                resourceBonus += h.ResourcesPerWave;
+                resourceBonus += h.DifficultyModifiedResourcesPerWave;
             }
             waveCompleteScreen.transform.Find("Resource Bonus").GetComponentInChildren<TMPro.TextMeshProUGUI>().text = resourceBonus.ToString();
             waveCompleteScreen.transform.Find("Total Bonus").GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "+" + (resourceBonus + creditBonus).ToString();

@@ -82,7 +82,6 @@ namespace IslandDefence
 
         private void HideAllRows()
         {
-            PlayerRow.gameObject.SetActive(false);
             foreach (LeaderboardRow row in Rows)
             {
                 row.gameObject.SetActive(false);

@@ -294,6 +294,7 @@ namespace IslandDefence
                 // pause menu, otherwise to the main menu.
                 SwitchMenus(OptionsMenu, Player.IsPlaying ? PauseMenu : MainMenu);
                 SoundEffectManager.PlaySound(SoundEffectName.UIButtonBack, Vector3.zero, true);
+                GoBackCallback = null;
             });
             OptionsMenu.SetActive(false);
 

@@ -76,10 +76,9 @@ namespace IslandDefence
                     }
                     else
                     { 
-                        // The timer is created once; each start takes the current FireRate, so
-                        // upgrades reach it.
+                        // The timer is created once with the FireRate at that moment, so later
+                        // FireRate changes do not reach an existing timer.
                         if (fireTimer == null) fireTimer = Timer.CreateTimer(this.gameObject, FireRate, OnWeaponTimerFinished);
-                        fireTimer.Timeout = FireRate;
                         fireTimer.StartTimer();
                     }
                 }

@@ -56,7 +56,7 @@ namespace IslandDefence.Tests
                 "type Map Code Input 112", "world Map", "world Path Lines", "click Generate New Map Button",
                 "type Map Code Input 112", "world Map", "world Path Lines", "click Theme Left Button", "show Theme Panel", "click Theme Left Button",
                 "show Theme Panel", "click Theme Left Button", "show Theme Panel", "click Back", "click New Game",
-                "click Start Button", "show HUD")).AssertClean();
+                "click Start Button", "frames 1", "show HUD")).AssertClean();
 
             string first = run.After("show Map Code Input"), second = run.After("show Map Code Input", 2);
             Assert.Matches("InputField \"-?\\d+\"", first);
@@ -119,7 +119,7 @@ namespace IslandDefence.Tests
                 }
             }));
             run.Run(string.Join("\n", "wait 3", "click Leaderboard", "wait 0.5", "show Rows", "show Player Row",
-                "click Next Page Button", "wait 0.5", "show Rows", "click Next Page Button", "wait 0.5", "show Leaderboard Screen",
+                "click Next Page Button", "wait 0.5", "show Rows", "show Player Row", "click Next Page Button", "wait 0.5", "show Leaderboard Screen",
                 "click Normal Tab", "wait 0.5", "show Leaderboard Screen", "click Row 1/Copy Button", "click Leaderboard Screen/Back",
                 "click New Game", "show Map Code Input")).AssertClean();
 
@@ -132,6 +132,7 @@ namespace IslandDefence.Tests
             Assert.Contains("Rank | Text \"16\"", second);
             Assert.Contains("Rank | Text \"30\"", second);
             Assert.DoesNotContain("Rank | Text \"15\"", second);
+            Assert.Contains("Name | Text \"Me\"", run.After("show Player Row", 2));
             string last = run.After("show Leaderboard Screen");
             Assert.Contains("Name | Text \"P30\"", last);
             Assert.Contains("Next Page Button | Button interactable=false", last);

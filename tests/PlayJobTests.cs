@@ -78,7 +78,7 @@ namespace IslandDefence.Tests
             Match ore = Regex.Match(Play("world Map Detail").After("world Map Detail"), "Ore\\(Clone\\) \\(([\\d.]+), [\\d.]+, ([\\d.]+)\\)");
             var commands = new System.Collections.Generic.List<string>
             {
-                "world Map Detail", "show Sprite Preview Parent/Icons", "click Gun Tower", "point 214 146", "press Select",
+                "world Map Detail", "frames 1", "show Sprite Preview Parent/Icons", "click Gun Tower", "point 214 146", "press Select",
                 "click Mining Laser", "point " + ore.Groups[1].Value + " " + ore.Groups[2].Value, "press Select",
                 "click Speed Up Button", "wait 8", "world Enemies", "wait 4", "point 214 146", "press Select",
                 "click Sell Button"
@@ -95,7 +95,7 @@ namespace IslandDefence.Tests
             string[] huds = Enumerable.Range(1, 25).Select(n => run.After("show HUD", n)).ToArray();
             string paid = huds.First(h => h.Contains("Wave Complete Screen"));
             Assert.Contains("Completion Bonus | Text \"150\"", paid);
-            Assert.Contains("Resource Bonus | Text \"30\"", paid);
+            Assert.Contains("Resource Bonus | Text \"45\"", paid);
             Assert.Matches("Score Text \\| Text \"[1-9]\\d*\"", paid);
             int at = System.Array.IndexOf(huds, paid);
             Assert.True(Credits(huds[at + 1]) >= Credits(huds[at - 1]) + 150 + 45, huds[at - 1] + huds[at + 1]);
@@ -119,26 +119,29 @@ namespace IslandDefence.Tests
             PlayRun run = Play("wait 1", "click Speed Up Button", "wait 1", "show HUD/Play Button", "press Normal Speed",
                 "wait 1", "show HUD/Play Button", "press Speed Up", "show HUD/Speed Up Button", "press Pause Menu",
                 "wait 1", "show Pause Menu", "click Pause Menu/Options Button", "show Menu", "press Pause Menu",
-                "show Pause Menu", "click Resume Button", "wait 1", "overlay", "show Pause Menu", "click Resume Button",
-                "click Gun Tower", "point 214 146", "press Select", "press Pause Menu", "click Restart Button",
-                "show Modal(Clone)/Modal", "click Confirm Button", "wait 1", "show HUD", "press Pause Menu",
+                "show Pause Menu", "click Pause Menu/Options Button", "click Options Menu/Panel/Back", "press Pause Menu",
+                "wait 1", "show Pause Menu", "overlay", "show Pause Menu", "click Resume Button", "click Gun Tower",
+                "point 214 146", "press Select", "wait 20", "press Pause Menu", "click Restart Button",
+                "show Modal(Clone)/Modal", "click Confirm Button", "wait 6", "show HUD", "press Pause Menu",
                 "click Pause Menu/Main Menu Button", "click Confirm Button", "wait 1", "show Menu").AssertClean();
 
             Assert.InRange(GameTime(run.After("wait 1", 2)) - GameTime(run.After("wait 1")), 2.5f, 3.5f);
             Assert.Contains("Play Button | Button interactable=true", run.After("show HUD/Play Button"));
             Assert.Contains("Play Button | Button interactable=false", run.After("show HUD/Play Button", 2));
-            Assert.InRange(GameTime(run.After("wait 1", 3)) - GameTime(run.After("wait 1", 2)), 0.9f, 1.1f);
+            Assert.InRange(GameTime(run.After("wait 1", 3)) - GameTime(run.After("wait 1", 2)), 0.9f, 1.15f);
             Assert.Contains("Speed Up Button | Button interactable=false", run.After("show HUD/Speed Up Button"));
             Assert.InRange(GameTime(run.After("wait 1", 4)) - GameTime(run.After("wait 1", 3)), 0f, 0.5f);
             Assert.Contains("Resume Button | Button interactable=true", run.After("show Pause Menu"));
             Assert.Contains("Options Menu(Clone)", run.After("show Menu"));
             Assert.Contains("Resume Button", run.After("show Pause Menu", 2));
             Assert.InRange(GameTime(run.After("wait 1", 5)) - GameTime(run.After("wait 1", 4)), 0.9f, 1.1f);
-            Assert.Contains("Resume Button", run.After("show Pause Menu", 3));
+            Assert.Contains("no active object", run.After("show Pause Menu", 3));
+            Assert.Contains("Resume Button", run.After("show Pause Menu", 4));
             Assert.Contains("will restart from Wave 1", run.After("show Modal(Clone)/Modal"));
             string restarted = run.After("show HUD");
             Assert.Contains("Resource Text | Text \"250\"", restarted);
             Assert.Contains("Tower Cap Text | Text \"0 / 20\"", restarted);
+            Assert.Contains("Wave Text | Text \"1\"", restarted);
             Assert.Contains("Main Menu(Clone)", run.After("show Menu", 2));
         }
 

@@ -38,12 +38,16 @@ namespace UnityEngine
             list.Add(step);
         }
 
-        /// <summary>Runs one frame of dt seconds of real time.</summary>
-        public static void Step(float dt)
+        /// <summary>
+        /// Runs one frame of dt seconds of real time. UI input (a click, hover, typed text) runs where the
+        /// engine's UI event system handles it: after the frame's Starts, before the scripts' Update.
+        /// </summary>
+        public static void Step(float dt, Action uiInput = null)
         {
             Time.Advance(dt);
             RunStarts();
             RunPhase(FramePhase.Physics);
+            uiInput?.Invoke();
             Broadcast("Update");
             RunPhase(FramePhase.Navigation);
             RunPhase(FramePhase.Tweens);
