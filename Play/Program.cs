@@ -159,7 +159,7 @@ namespace Play
                 case "world":
                     return Show(rest, false);
                 case "overlay":
-                    Steamworks.SteamHost.RaiseOverlay(true);
+                    Steamworks.SteamHost.RaiseOverlay();
                     Frames(1);
                     return "the overlay opened";
                 default:

@@ -9,8 +9,9 @@ using Xunit;
 namespace IslandDefence.Tests
 {
     /// <summary>
-    /// Job 8 on map 112: disruptors switch towers off; path blockers re-route the sea route, and one that would
-    /// close it is removed and refunded. Buildings go through the ConstructionManager as a click places them.
+    /// Disruptors and path blockers on map 112: disruptors switch towers off; path blockers re-route the sea
+    /// route, and one that would close it is removed and refunded. Buildings go through the ConstructionManager
+    /// as a click places them.
     /// </summary>
     public class BlockerAndDisruptorTests : SceneTest
     {

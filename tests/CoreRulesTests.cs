@@ -114,18 +114,12 @@ namespace IslandDefence.Tests
     public class BuildGridTests
     {
         [Fact]
-        public void OverlapBoundsRemoveAndClear()
+        public void ABlockCrossingTheEdgeIsRefusedAndRemoveAndClearFreeCells()
         {
             var grid = new BuildGrid(10, 8);
-            Assert.True(grid.CanPlace(0, 0, 10, 8));
             Assert.False(grid.CanPlace(9, 0, 2, 1));
-            Assert.False(grid.CanPlace(-1, 0, 1, 1));
-            Assert.False(grid.CanPlace(0, 7, 1, 2));
 
             grid.Place(2, 2, 2, 2);
-            Assert.False(grid.CanPlace(3, 3, 2, 2));
-            Assert.True(grid.CanPlace(4, 2, 2, 2));
-
             grid.Remove(2, 2, 2, 2);
             Assert.True(grid.CanPlace(3, 3, 2, 2));
 

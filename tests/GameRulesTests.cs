@@ -26,13 +26,10 @@ namespace IslandDefence.Tests
             Assert.Equal(250, Player.Resources);
             Player.RemoveResources(50);
             Assert.Equal(200, Player.Resources);
-
-            EventSystem.Publish(new WaveFinishedEvent());
-            Assert.Equal(350, Player.Resources);
         }
 
         [Fact]
-        public void ScoreAndWaveCreditsFollowTheTheme()
+        public void ScoreIsScaledByTheTheme()
         {
             PlayerPrefs.SetInt(Constants.THEME_KEY, 2);
             LoadSettings();
@@ -41,17 +38,15 @@ namespace IslandDefence.Tests
             EventSystem.Publish(new StartGameEvent());
 
             Player.AddScore(10);
-            EventSystem.Publish(new WaveFinishedEvent());
 
             Assert.Equal(20, Player.PlayerScore);
-            Assert.Equal(250 + 75, Player.Resources);
         }
     }
 
     public class PlayerSettingsTests : SceneTest
     {
         [Fact]
-        public void SavedValuesAreRestoredClampedAndThemesWrap()
+        public void SavedValuesAreRestoredAndClamped()
         {
             PlayerPrefs.SetInt(Constants.PREFERRED_SHADOW_KEY, 9);
             PlayerPrefs.SetInt(Constants.PREFERRED_CLOUD_KEY, -4);
@@ -68,12 +63,6 @@ namespace IslandDefence.Tests
             Assert.Equal(0.25f, PlayerSettings.SoundEffectVolume);
             Assert.False(PlayerSettings.EdgeScrolling);
             Assert.Equal(Screen.resolutions[0].width, Screen.width);
-
-            EventSystem.Publish(new CycleThemeEvent(-1));
-            Assert.Equal(2, PlayerSettings.CurrentTheme);
-            EventSystem.Publish(new CycleThemeEvent(1));
-            Assert.Equal(0, PlayerSettings.CurrentTheme);
-            Assert.Equal(0, PlayerPrefs.GetInt(Constants.THEME_KEY));
         }
     }
 

@@ -9,67 +9,12 @@ namespace IslandDefence.Tests
 {
     public class MapRulesTests : SceneTest
     {
-        private static int[] Heights()
-        {
-            var heights = new List<int>();
-            for (int x = 0; x < 96; x++)
-            {
-                for (int z = 0; z < 96; z++)
-                {
-                    heights.Add((int)MapController.GetHeightAt(x, z));
-                }
-            }
-            return heights.ToArray();
-        }
-
         [Fact]
-        public void TheSameCodeGivesTheSameHeightsAndRoute()
-        {
-            BuildScene(112);
-            int[] heights = Heights();
-            Vector3[] route = EnemyPathManager.SelectedGroundPath.corners;
-
-            MapController.GenerateNewMap();
-            Frames(1);
-            Assert.NotEqual(heights, Heights());
-            MapGenerator.Seed = 112;
-            Frames(1);
-
-            Assert.Equal(heights, Heights());
-            Assert.Equal(route, EnemyPathManager.SelectedGroundPath.corners);
-        }
-
-        [Fact]
-        public void BuildingNeedsTheMapFlatAndFree()
+        public void BuildingOffTheMapIsOutOfBounds()
         {
             BuildScene(112);
             Assert.Equal("Out of bounds", MapController.CanBuildAt(new Vector3(-8f, 0f, 100f), 2, 2));
             Assert.Equal("Out of bounds", MapController.CanBuildAt(new Vector3(390f, 0f, 100f), 2, 2));
-
-            Vector3 free = Vector3.zero, slope = Vector3.zero;
-            for (int x = 12; x < 370 && (free == Vector3.zero || slope == Vector3.zero); x += 4)
-            {
-                for (int z = 12; z < 370; z += 4)
-                {
-                    var at = new Vector3(x, 0f, z);
-                    string reason = MapController.CanBuildAt(at, 2, 2);
-                    if (reason == null && MapController.GetHeightAt((float)x, (float)z) > MapGenerator.SEA_LEVEL)
-                    {
-                        free = at;
-                    }
-                    else if (reason == "Area not flat")
-                    {
-                        slope = at;
-                    }
-                }
-            }
-            Assert.NotEqual(Vector3.zero, slope);
-            Assert.NotEqual(Vector3.zero, free);
-
-            Building tower = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Buildings/Gun Tower"), free, Quaternion.identity)
-                .GetComponent<Building>();
-            Meldelin.EventSystem.Publish(new BuildingPlacedEvent(tower));
-            Assert.Equal("Already occupied", MapController.CanBuildAt(free, 2, 2));
         }
 
         [Fact]

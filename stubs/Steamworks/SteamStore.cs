@@ -105,20 +105,6 @@ namespace Steamworks
             results.Clear();
         }
 
-        /// <summary>Forgets handles, queued results and callbacks; a running client reads its store again.</summary>
-        public static void Reset()
-        {
-            waiting.Clear();
-            results.Clear();
-            downloads.Clear();
-            listeners.Clear();
-            boardNames.Clear();
-            if (running)
-            {
-                store = Load();
-            }
-        }
-
         /// <summary>The store of a running client; throws as Steamworks.NET does when the API is not initialised.</summary>
         public static SteamStoreData Store()
         {
@@ -220,12 +206,11 @@ namespace Steamworks
             return new SteamAPICall_t(call);
         }
 
-        public static SteamAPICall_t CompleteDownload(SteamLeaderboard_t board, List<LeaderboardRow> rows, bool failed)
+        public static SteamAPICall_t CompleteDownload(List<LeaderboardRow> rows, bool failed)
         {
             ulong handle = nextDownload++;
             downloads[handle] = rows;
             LeaderboardScoresDownloaded_t result = new LeaderboardScoresDownloaded_t();
-            result.m_hSteamLeaderboard = board;
             result.m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t(handle);
             result.m_cEntryCount = rows.Count;
             return Complete(result, failed);
@@ -280,11 +265,11 @@ namespace Steamworks
             list.Add(handler);
         }
 
-        public static int Raise(Type type, object param)
+        public static void Raise(Type type, object param)
         {
             if (!running || !listeners.TryGetValue(type, out List<Action<object>> list))
             {
-                return 0;
+                return;
             }
 
             foreach (Action<object> handler in list.ToArray())
@@ -298,34 +283,16 @@ namespace Steamworks
                     UnityEngine.Debug.LogException(e);
                 }
             }
-            return list.Count;
         }
     }
 
     /// <summary>Host hooks of the Steam stand-in, used only by the start program and tests.</summary>
     public static class SteamHost
     {
-        /// <summary>The store file: steam.json in the data folder (GAME_DATA_DIR).</summary>
-        public static string StorePath
+        /// <summary>The overlay opens: raises GameOverlayActivated_t at once on every Callback created for it.</summary>
+        public static void RaiseOverlay()
         {
-            get { return SteamClient.StorePath; }
-        }
-
-        /// <summary>
-        /// The overlay opens (true) or closes: raises GameOverlayActivated_t at once on every Callback created for it.
-        /// Returns how many handlers got it (0 when Steam is not running).
-        /// </summary>
-        public static int RaiseOverlay(bool active)
-        {
-            GameOverlayActivated_t param = new GameOverlayActivated_t();
-            param.m_bActive = (byte)(active ? 1 : 0);
-            return SteamClient.Raise(typeof(GameOverlayActivated_t), param);
-        }
-
-        /// <summary>Drops queued call results, handles and callbacks; a running client reads steam.json again.</summary>
-        public static void Reset()
-        {
-            SteamClient.Reset();
+            SteamClient.Raise(typeof(GameOverlayActivated_t), new GameOverlayActivated_t());
         }
     }
 }

@@ -31,16 +31,6 @@ namespace Steamworks
             return m_SteamID.GetHashCode();
         }
 
-        public static bool operator ==(CSteamID a, CSteamID b)
-        {
-            return a.m_SteamID == b.m_SteamID;
-        }
-
-        public static bool operator !=(CSteamID a, CSteamID b)
-        {
-            return a.m_SteamID != b.m_SteamID;
-        }
-
         public override string ToString()
         {
             return m_SteamID.ToString();
@@ -105,7 +95,6 @@ namespace Steamworks
 
     public struct LeaderboardScoresDownloaded_t
     {
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
         public int m_cEntryCount;
     }
@@ -120,8 +109,6 @@ namespace Steamworks
 
     public struct GameOverlayActivated_t
     {
-        /// <summary>1 when the overlay opened, 0 when it closed.</summary>
-        public byte m_bActive;
     }
 
     /// <summary>
@@ -329,7 +316,7 @@ namespace Steamworks
                     rows.Add(new LeaderboardRow(board[rank - 1], rank));
                 }
             }
-            return SteamClient.CompleteDownload(hSteamLeaderboard, rows, board == null);
+            return SteamClient.CompleteDownload(rows, board == null);
         }
 
         /// <summary>The entries of the given users that exist, with their global ranks, best first.</summary>
@@ -349,7 +336,7 @@ namespace Steamworks
                     }
                 }
             }
-            return SteamClient.CompleteDownload(hSteamLeaderboard, rows, board == null);
+            return SteamClient.CompleteDownload(rows, board == null);
         }
 
         /// <summary>

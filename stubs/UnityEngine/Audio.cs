@@ -89,13 +89,6 @@ namespace UnityEngine
             get { return playing; }
         }
 
-        /// <summary>Seconds into the clip.</summary>
-        public float time
-        {
-            get { return position; }
-            set { position = Mathf.Max(0f, value); }
-        }
-
         public void Play()
         {
             if (clip == null || !gameObject.InScene || !isActiveAndEnabled)

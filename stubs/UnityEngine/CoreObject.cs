@@ -101,11 +101,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Destroy(Object obj, float delay)
-        {
-            Destroy(obj);
-        }
-
         public static void DestroyImmediate(Object obj)
         {
             if (!IsNull(obj))
@@ -230,7 +225,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
                 {
                     if (required != null && GetComponent(required) == null)
                     {
@@ -403,19 +398,9 @@ namespace UnityEngine
             set { gameObject.tag = value; }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return gameObject.CompareTag(tag);
-        }
-
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
         }
 
         public T[] GetComponents<T>()

@@ -377,7 +377,6 @@ namespace UnityEngine
     {
         public Type m_Type0;
         public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent)
         {

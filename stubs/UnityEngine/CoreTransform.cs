@@ -35,11 +35,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root
-        {
-            get { return parentTransform == null ? this : parentTransform.root; }
-        }
-
         public int childCount
         {
             get { return Children.Count; }
@@ -70,12 +65,6 @@ namespace UnityEngine
         public Vector3 lossyScale
         {
             get { return parentTransform == null ? localScale : Mul(parentTransform.lossyScale, localScale); }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 localEulerAngles
@@ -192,24 +181,9 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTransform == null ? 0 : parentTransform.Children.IndexOf(this);
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
         public void LookAt(Transform target, Vector3 worldUp)
         {
             LookAt(target.position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
         }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -67,18 +67,6 @@ namespace UnityEngine.Events
             }
         }
 
-        internal void RemoveCall(Delegate call)
-        {
-            List<Delegate> calls = RuntimeCalls;
-            for (int i = calls.Count - 1; i >= 0; i--)
-            {
-                if (calls[i].Equals(call))
-                {
-                    calls.RemoveAt(i);
-                }
-            }
-        }
-
         /// <summary>Calls the persistent listeners; `args` is empty or holds the event's one argument.</summary>
         internal void InvokePersistentCalls(Type argType, object[] args)
         {
@@ -154,11 +142,6 @@ namespace UnityEngine.Events
             AddCall(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveCall(call);
-        }
-
         public void Invoke()
         {
             InvokePersistentCalls(null, new object[0]);
@@ -175,11 +158,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            RemoveCall(call);
         }
 
         public void Invoke(T0 arg0)

@@ -17,18 +17,7 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0f, 0f);
 
-        public float sqrMagnitude => x * x + y * y;
-
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
-
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? new Vector2(x / m, y / m) : zero;
-            }
-        }
 
         public void Set(float newX, float newY)
         {
@@ -41,16 +30,8 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-
-        // Approximate, as the engine does; Equals and GetHashCode stay exact (dictionary keys).
-        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
@@ -89,21 +70,14 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 down => new Vector3(0f, -1f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
 
         public float sqrMagnitude => x * x + y * y + z * z;
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 
         public Vector3 normalized => Normalize(this);
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
 
         public void Set(float newX, float newY, float newZ)
         {
@@ -133,11 +107,6 @@ namespace UnityEngine
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        public static Vector3 Scale(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
         // t is clamped to 0..1.
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
@@ -156,31 +125,8 @@ namespace UnityEngine
             return current + delta / distance * maxDistanceDelta;
         }
 
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqr = Dot(planeNormal, planeNormal);
-            if (sqr < float.Epsilon)
-            {
-                return vector;
-            }
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-        }
-
-        // Unsigned angle in degrees, 0..180.
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            double denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15)
-            {
-                return 0f;
-            }
-            double cos = Math.Clamp(Dot(from, to) / denominator, -1.0, 1.0);
-            return (float)(Math.Acos(cos) * (180.0 / Math.PI));
-        }
-
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -390,11 +336,9 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
-        public const float Rad2Deg = (float)(180.0 / Math.PI);
         public const float Infinity = float.PositiveInfinity;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
@@ -421,23 +365,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static int Min(params int[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] < m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
-
         public static float Max(params float[] values)
         {
             if (values.Length == 0)
@@ -445,23 +372,6 @@ namespace UnityEngine
                 return 0f;
             }
             float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] > m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
-
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
             for (int i = 1; i < values.Length; i++)
             {
                 if (values[i] > m)
@@ -505,15 +415,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t)
         {
             return a + (b - a) * Clamp01(t);
-        }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a == b)
-            {
-                return 0f;
-            }
-            return Clamp01((value - a) / (b - a));
         }
 
         public static bool Approximately(float a, float b)
@@ -605,14 +506,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            a = 1f;
-        }
-
         public static Color white => new Color(1f, 1f, 1f, 1f);
 
         public override string ToString()
@@ -658,15 +551,6 @@ namespace UnityEngine
         {
             m_Extents = (max - min) * 0.5f;
             m_Center = min + m_Extents;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x
-                && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
         }
 
         public bool Intersects(Bounds other)
@@ -733,11 +617,6 @@ namespace UnityEngine
         {
             get { return m_Direction; }
             set { m_Direction = value.normalized; }
-        }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return m_Origin + m_Direction * distance;
         }
     }
 }

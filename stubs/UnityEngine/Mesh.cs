@@ -20,7 +20,6 @@ namespace UnityEngine
     {
         private Vector3[] vertexArray = new Vector3[0];
         private int[] triangleArray = new int[0];
-        private Vector3[] normalArray = new Vector3[0];
         private Bounds meshBounds;
 
         /// <summary>Grows whenever the geometry changes, so colliders know to rebuild their lookup.</summary>
@@ -46,11 +45,6 @@ namespace UnityEngine
                 triangleArray = value == null ? new int[0] : (int[])value.Clone();
                 Version++;
             }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normalArray.Clone(); }
         }
 
         public Bounds bounds
@@ -89,24 +83,9 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Per-vertex normals: the sum of the face normals of the triangles using each vertex.</summary>
+        /// <summary>Normals only light a drawn mesh, which the stand-in has none of.</summary>
         public void RecalculateNormals()
         {
-            var result = new Vector3[vertexArray.Length];
-            for (int i = 0; i + 2 < triangleArray.Length; i += 3)
-            {
-                Vector3 a = vertexArray[triangleArray[i]];
-                Vector3 face = Vector3.Cross(vertexArray[triangleArray[i + 1]] - a, vertexArray[triangleArray[i + 2]] - a);
-                for (int k = 0; k < 3; k++)
-                {
-                    result[triangleArray[i + k]] += face;
-                }
-            }
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = result[i].normalized;
-            }
-            normalArray = result;
         }
 
         public void RecalculateBounds()

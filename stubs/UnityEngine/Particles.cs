@@ -123,12 +123,6 @@ namespace UnityEngine
             get { return new EmissionModule(this); }
         }
 
-        /// <summary>From Play until the last particle is gone; false at once after Stop.</summary>
-        public bool isPlaying
-        {
-            get { return alive && !stopCalled; }
-        }
-
         public void Play(bool withChildren = true)
         {
             foreach (ParticleSystem system in Systems(withChildren))

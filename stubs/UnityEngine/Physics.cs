@@ -16,23 +16,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
 
         public Collider collider { get; internal set; }
-
-        /// <summary>The hit Rigidbody's transform, else the collider's.</summary>
-        public Transform transform
-        {
-            get
-            {
-                if (collider == null)
-                {
-                    return null;
-                }
-                Rigidbody body = collider.AttachedBody;
-                return body != null ? body.transform : collider.transform;
-            }
-        }
     }
 
     public static class Physics
@@ -71,7 +56,6 @@ namespace UnityEngine
                 return false;
             }
             hitInfo.collider = bestCollider;
-            hitInfo.distance = best;
             hitInfo.point = origin + dir * best;
             return true;
         }
@@ -112,7 +96,6 @@ namespace UnityEngine
                             clear = mid;
                         }
                     }
-                    hit.distance = touching;
                     hit.point = shape.ClosestPoint(origin + dir * touching);
                 }
                 hits.Add(hit);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's project settings (tag and layer manager, physics layer matrix): reads
-// src/ProjectSettings.json from beside the running assembly for layers, ignored layer pairs, tags and shaders.
+// src/ProjectSettings.json from beside the running assembly for layers, ignored layer pairs and shaders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,12 +9,9 @@ namespace UnityEngine
 {
     internal static class ProjectSettings
     {
-        private static readonly string[] layerNames = new string[32];
         private static readonly Dictionary<string, int> layerIndices = new Dictionary<string, int>();
         private static readonly bool[,] ignored = new bool[32, 32];
-        private static readonly List<string> tags = new List<string>();
         private static readonly List<string> shaders = new List<string>();
-        private static readonly List<KeyValuePair<int, int>> ignoredPairs = new List<KeyValuePair<int, int>>();
 
         static ProjectSettings()
         {
@@ -51,17 +48,14 @@ namespace UnityEngine
                             throw new InvalidDataException("ProjectSettings.json: unknown layer in ignoreCollisions " + pair);
                         }
                         ignored[a, b] = ignored[b, a] = true;
-                        ignoredPairs.Add(new KeyValuePair<int, int>(a, b));
                     }
                 }
-                ReadList(root, "tags", tags);
                 ReadList(root, "shaders", shaders);
             }
         }
 
         private static void SetLayer(int index, string name)
         {
-            layerNames[index] = name;
             layerIndices[name] = index;
         }
 
@@ -82,26 +76,10 @@ namespace UnityEngine
             return name != null && layerIndices.TryGetValue(name, out int index) ? index : -1;
         }
 
-        /// <summary>The layer's name, or an empty string for an unnamed layer.</summary>
-        public static string LayerName(int index)
-        {
-            return index >= 0 && index < 32 && layerNames[index] != null ? layerNames[index] : string.Empty;
-        }
-
         /// <summary>Whether colliders on these two layers never touch (physics layer matrix).</summary>
         public static bool IgnoresCollision(int layerA, int layerB)
         {
             return layerA >= 0 && layerA < 32 && layerB >= 0 && layerB < 32 && ignored[layerA, layerB];
-        }
-
-        public static IReadOnlyList<KeyValuePair<int, int>> IgnoredPairs
-        {
-            get { return ignoredPairs; }
-        }
-
-        public static IReadOnlyList<string> Tags
-        {
-            get { return tags; }
         }
 
         public static IReadOnlyList<string> Shaders

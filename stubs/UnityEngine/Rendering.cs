@@ -110,11 +110,6 @@ namespace UnityEngine
             return Floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
-        public float GetFloat(int nameID)
-        {
-            return GetFloat(Shader.PropertyName(nameID));
-        }
-
         public void SetTextureOffset(string name, Vector2 value)
         {
             Offsets[name] = value;

@@ -6,19 +6,11 @@ using System.Globalization;
 
 namespace UnityEngine.Video
 {
-    /// <summary>A blank clip: a name and a length in seconds (0 when unknown: it then plays until stopped).</summary>
+    /// <summary>A blank clip: a name; it plays until stopped.</summary>
     public class VideoClip : Object
     {
-        [SerializeField]
-        private double clipLength;
-
         internal VideoClip()
         {
-        }
-
-        public double length
-        {
-            get { return clipLength; }
         }
 
         public override string ToString()
@@ -42,11 +34,6 @@ namespace UnityEngine.Video
         static VideoPlayer()
         {
             Host.Register(FramePhase.Clocks, Step);
-        }
-
-        public bool isPlaying
-        {
-            get { return playing; }
         }
 
         public void Play()
@@ -85,10 +72,6 @@ namespace UnityEngine.Video
                     continue;
                 }
                 player.position += Time.unscaledDeltaTime;
-                if (player.clip.length > 0 && player.position >= player.clip.length)
-                {
-                    player.Stop();
-                }
             }
         }
 
