@@ -328,13 +328,14 @@ namespace Play
         {
             string[] xz = rest.Split(' ');
             var top = new Vector3(Number(xz[0]), 1000f, Number(xz[1]));
-            Vector3 target = Physics.Raycast(new Ray(top, Vector3.down), out RaycastHit hit, 2000f, LayerMask.GetMask("Ground", "Water"))
+            int surface = LayerMask.GetMask("Ground", "Water");
+            Vector3 target = Physics.Raycast(new Ray(top, Vector3.down), out RaycastHit hit, 2000f, surface)
                 ? hit.point : new Vector3(top.x, 0f, top.z);
             Input.mousePosition = Camera.main.WorldToScreenPoint(target);
             EventSystem.PointerOverUI = false;
             Frames(1);
             // The game's own rays come from the camera, so a hill in front may take the pointer.
-            if (Meldelin.Utilities.RaycastMousePosition(out hit, LayerMask.GetMask("Ground", "Water")))
+            if (Meldelin.Utilities.RaycastMousePosition(out hit, surface))
             {
                 target = hit.point;
             }
