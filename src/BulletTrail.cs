@@ -37,13 +37,17 @@ namespace IslandDefence
                 transform.forward = value - startPos;
                 totalDistance = Vector3.Distance(startPos, target);
                 travelledDistance = 0f;
+                // A zero-length shot has already arrived, so its return to the pool is scheduled now.
+                if (Mathf.Approximately(totalDistance, 0f))
+                {
+                    Timer.CreateTimer(gameObject, StopLifetime, () => { ReturnToPool(this); });
+                }
             }
         }
 
         private void Update()
         {
-            // A zero-length shot counts as already arrived here, so it never schedules a return to
-            // the pool.
+            // An arrived trail has already scheduled its return to the pool.
             if (Mathf.Approximately(travelledDistance, totalDistance))
             {
                 return;

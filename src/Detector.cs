@@ -121,9 +121,9 @@ namespace IslandDefence
 				//Check if a non-AA unit tries to detect a stealth unit
 				if (DetectsType == typeof (Enemy))
 				{
-					// Assumes the collider's own object has the Enemy; a null here would throw on
-					// the stealth check.
-					Enemy enemy = other.gameObject.GetComponent<Enemy> ();
+					// Looked up the same way as the check above, so a collider on a child of the
+					// enemy finds it too.
+					Enemy enemy = other.GetComponentInParent<Enemy> ();
 
 					if (!CanHitStealth && enemy.Identifier == Enemy.EnemyIdentifier.Stealth)
 					{

@@ -194,8 +194,10 @@ namespace IslandDefence {
                 if(navMeshAgent != null)
                     if(!navMeshAgent.hasPath || navMeshAgent.pathStatus != NavMeshPathStatus.PathComplete || !navMeshAgent.isOnNavMesh)
                         framesWithoutAPath++;
+                    else
+                        framesWithoutAPath = 0;
 
-                // After FRAMES_ALLOWED_WITHOUT_A_PATH frames that were not all consecutive, the
+                // After FRAMES_ALLOWED_WITHOUT_A_PATH consecutive frames without a path, the
                 // unit is teleported to the nearest corner of the ground path. The do-while
                 // assumes the path has at least one corner.
                 if(framesWithoutAPath >= FRAMES_ALLOWED_WITHOUT_A_PATH) {
@@ -401,6 +403,9 @@ namespace IslandDefence {
 
         void Die()
         {
+            // Dead from here on, so a hit later in the frame cannot kill it again and pay a reward.
+            Health = 0;
+
             // Reward, score and death sound apply only to kills; the flag is reset so that a
             // repeated Die cannot pay twice.
             if (killedByPlayer)

@@ -306,13 +306,13 @@ namespace IslandDefence
 
         protected void UpdateSpawnHumPositions()
         {
-            if (spawnOrbHums != null && spawnOrbHums.Length > 0 && spawnOrbHums[0] != null)
+            // GenerateBestPaths leaves SelectedGroundPath null when no complete path is found; the
+            // hums then stay where they were.
+            if (spawnOrbHums != null && spawnOrbHums.Length > 0 && spawnOrbHums[0] != null && SelectedGroundPath != null)
             {
                 spawnOrbHums[0].transform.position = AirSpawnStart;
                 spawnOrbHums[1].transform.position = AirExitPoint;
                 spawnOrbHums[2].transform.position = GroundExitPoint;
-                // Here SelectedGroundPath is expected to be set; GenerateBestPaths leaves it null
-                // when no complete path is found.
                 spawnOrbHums[3].transform.position = SelectedGroundPath.corners[0];
             }
         }

@@ -94,7 +94,9 @@ namespace IslandDefence
                 // Resetting before the jump stops repeated shows from starting tweens off a
                 // displaced position.
                 Pointer.transform.localPosition = pointerStartPos;
-                // Jump height 6, one jump per one-second loop, repeating forever until DOKill.
+                // Jump height 6, one jump per one-second loop, repeating forever until DOKill; a
+                // jump left from an earlier show is killed first.
+                Pointer.transform.DOKill();
                 Pointer.transform.DOLocalJump(Pointer.transform.localPosition, 6, 1, 1f).SetLoops(-1);
             }
         }

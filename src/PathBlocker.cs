@@ -50,8 +50,9 @@ namespace IslandDefence
                 }
             }
             // The obstacle is switched off before the path update so enemies are re-routed through
-            // the freed cell.
-            EnemyPathManager.UpdatePath(true);
+            // the freed cell. As in Place, the update is delayed so it runs once the carving is
+            // gone; its timer lives on an object of its own, as this one is destroyed.
+            Timer.CreateTimer(new GameObject("Path Update"), 0.01f, () => { EnemyPathManager.UpdatePath(true); }, null, true, false, false, true);
             EventSystem.Unsubscribe<RemoveLastPathBlockerEvent>(OnRemovePathBlocker, this);
             base.Sell(fullRefund);
         }

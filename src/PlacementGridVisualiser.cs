@@ -47,13 +47,13 @@ namespace IslandDefence
 
         private void LateUpdate()
         {
-            // The grid is only rebuilt after the object moves more than one unit, to avoid
-            // re-evaluating every tile each frame.
+            // The grid is only rebuilt after the object moves more than one unit from where it was
+            // last rebuilt, to avoid re-evaluating every tile each frame.
             if (Vector3.Distance(transform.position, lastPosition) > 1f)
             {
                 UpdateRendering();
+                lastPosition = transform.position;
             }
-            lastPosition = transform.position;
         }
 
         public void SetSize(int size)

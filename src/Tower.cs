@@ -142,8 +142,9 @@ namespace IslandDefence
 
             GetComponent<Collider>().enabled = true;
 
-            // While multiplacing, the range ring is hidden on each newly placed tower.
-            if (Input.GetButton("Multiplace"))
+            // While multiplacing, the range ring is hidden on each newly placed tower; towers
+            // without a weapon have no ring.
+            if (Input.GetButton("Multiplace") && rangeRenderer != null)
             {
                 rangeRenderer.Hide();
             }
@@ -164,6 +165,8 @@ namespace IslandDefence
             {
                 Weapon.Active = false;
             }
+            // Stops Update, whose disruption handling would switch the weapon back on.
+            enabled = false;
         }
 
         protected override void OnBuildingHighlighted(BuildingHighlightChangedEvent e)

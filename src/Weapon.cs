@@ -351,10 +351,11 @@ namespace IslandDefence
         {
             // Find nearby enemies, damage them
             if (enemyCollisionMask == -1) enemyCollisionMask = Utilities.GetCollisionMask(new string[] { "Enemy" });
-            // The sweep uses four times SplashRadius around the weapon, not the target; casting
-            // down by the same distance covers enemies below the tower.
+            // The sweep uses four times SplashRadius around the target it hit; casting down by the
+            // same distance covers enemies below it.
             float sphereCastRadius = this.SplashRadius * 4f;
-            var hits = Physics.SphereCastAll(transform.position, sphereCastRadius, Vector3.down, sphereCastRadius, enemyCollisionMask);
+            Vector3 impact = target.transform.position;
+            var hits = Physics.SphereCastAll(impact, sphereCastRadius, Vector3.down, sphereCastRadius, enemyCollisionMask);
         
             if (hits != null && hits.Length > 0)
             {
@@ -366,11 +367,14 @@ namespace IslandDefence
                         // Splash only hits the layers this weapon can target, air or ground.
                         if ((enemy.IsFlying && detector.TargetsAir) || (!enemy.IsFlying && detector.TargetsGround))
                         {
-                            // Falloff is linear from the weapon: with radius 8, an enemy 6 away
-                            // gets (8-6)/8 = 0.25 of Damage. One beyond the radius would give a
-                            // negative factor.
-                            float s = (sphereCastRadius - Vector3.Distance(transform.position, h.collider.transform.position)) / sphereCastRadius;
-                            enemy.TakeDamage(s * Damage);
+                            // Falloff is linear from the impact: with radius 8, an enemy 6 away
+                            // gets (8-6)/8 = 0.25 of Damage. The sweep also reaches enemies
+                            // beyond the radius; they take nothing.
+                            float s = (sphereCastRadius - Vector3.Distance(impact, h.collider.transform.position)) / sphereCastRadius;
+                            if (s > 0f)
+                            {
+                                enemy.TakeDamage(s * Damage);
+                            }
                         }
                     }
                 }

@@ -34,8 +34,8 @@ namespace IslandDefence
         {
             if(IdleAnimate)
             {
-                // Only created when IdleAnimate is set; Update reads idleTimer and idleTarget
-                // unguarded, so turning IdleAnimate off needs those reads guarded too.
+                // Only created when IdleAnimate is set; without them the turret holds still
+                // when it has no target.
                 idleTimer = Timer.CreateTimer(this.gameObject, MIN_IDLE_TIME, OnIdleTimerFinished, null, true);
                 idleTarget = new GameObject("Idle Target").transform;
                 // Parented beside the turret, not under it, so rotating the turret does not move
@@ -50,17 +50,18 @@ namespace IslandDefence
             if(Target == null || YawAxis == null)
             {
                 // With no target the turret keeps turning toward the idle point while the timer
-                // runs, and only holds still and reports not aimed once it stops.
-                if(!idleTimer.IsTiming)
+                // runs, and only holds still and reports not aimed once it stops (at once when it
+                // does not idle-animate).
+                if(idleTimer == null || !idleTimer.IsTiming)
                 {
-                    if (!idleTimer.IsTiming) RestartIdleTimer();
+                    if (idleTimer != null) RestartIdleTimer();
 
                     InPosition = false;
                     return;
                 }
             }
 
-            if (Target != null)
+            if (Target != null && idleTimer != null)
             {
                 idleTimer.StopTimer();
                 // The idle point follows the target, so when the target is lost the turret rests
@@ -138,6 +139,13 @@ namespace IslandDefence
 
         private void UpdateInPosition()
         {
+            // Without a yaw axis the turret cannot aim.
+            if (YawAxis == null)
+            {
+                InPosition = false;
+                return;
+            }
+
             var target = Target;
             if (target == null) target = idleTarget;
 
@@ -145,7 +153,7 @@ namespace IslandDefence
 
             if (PitchAxis == null)
             {
-                InPosition = Mathf.Abs(YawAxis.localEulerAngles.y - lookAtRot.y) <= IN_RANGE_ANGLE_LIMIT;
+                InPosition = Mathf.Abs(Mathf.DeltaAngle(YawAxis.localEulerAngles.y, lookAtRot.y)) <= IN_RANGE_ANGLE_LIMIT;
             }
             else
             {
@@ -156,7 +164,8 @@ namespace IslandDefence
                 bool b = (Mathf.Approximately(MaxPitchAngle, pitchrot) || Mathf.Approximately(MinPitchAngle, pitchrot) 
                          || Mathf.Approximately(MaxPitchAngle, pitchrot - 360) || Mathf.Approximately(MinPitchAngle, pitchrot - 360));
 
-                InPosition = Mathf.Abs(YawAxis.localEulerAngles.y - lookAtRot.y) <= IN_RANGE_ANGLE_LIMIT && (b || Mathf.Abs(PitchAxis.localEulerAngles.x - lookAtRot.x) <= IN_RANGE_ANGLE_LIMIT);
+                // Angles are compared the short way round, so 359 and 1 are 2 degrees apart.
+                InPosition = Mathf.Abs(Mathf.DeltaAngle(YawAxis.localEulerAngles.y, lookAtRot.y)) <= IN_RANGE_ANGLE_LIMIT && (b || Mathf.Abs(Mathf.DeltaAngle(PitchAxis.localEulerAngles.x, lookAtRot.x)) <= IN_RANGE_ANGLE_LIMIT);
             }
 
             // Aiming at the idle point never counts as aimed, so an idle turret cannot fire.

@@ -236,6 +236,27 @@ namespace IslandDefence.Tests
         }
 
         [Fact]
+        public void ImmediateHitSplashFallsOffFromTheEnemyHitAndNeverHeals()
+        {
+            StartPlaying(0);
+            Vector3 spot = SpotByTheRoute();
+            var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
+            tower.Weapon.SplashRadius = 1f; // a 4-unit sweep
+            tower.Weapon.TargetttingMode = Detector.TargettingMode.First;
+            Enemy target = Spawn("Tank", 0, 12f);
+            Enemy near = Spawn("Tank", 0, 14f);     // 2 behind it: inside the splash
+            Enemy beyond = Spawn("Tank", 0, 16.8f); // 4.8 behind: past it, its box still inside the sweep
+            for (int i = 0; i < 120 && target.Health == 90f; i++)
+            {
+                Frames(1, 1f / 60f);
+            }
+
+            Assert.Equal(90f - 3f, target.Health, 2);
+            Assert.Equal(90f - 3f * (4f - 2f) / 4f, near.Health, 1);
+            Assert.Equal(90f, beyond.Health);
+        }
+
+        [Fact]
         public void OverlappingTemporalSlowsTheStrongestWinsUntilHalfASecondAfterTheLast()
         {
             StartPlaying(1500);

@@ -58,6 +58,28 @@ namespace IslandDefence.Tests
         }
 
         [Fact]
+        public void ATurretThatDoesNotIdleHoldsStillAndIsAimedAcrossNorth()
+        {
+            var turret = new GameObject("Turret");
+            turret.SetActive(false);
+            Transform yaw = new GameObject("Yaw Axis").transform;
+            yaw.SetParent(turret.transform);
+            var rotator = turret.AddComponent<WeaponRotator>();
+            rotator.IdleAnimate = false;
+            rotator.YawAxis = yaw;
+            turret.SetActive(true);
+            Frames(2);
+            Assert.False(rotator.InPosition);
+
+            // Two degrees west of north (a yaw of 358), with the axis held at 0 by a speed of 0.
+            rotator.Target = new GameObject("Target").transform;
+            rotator.Target.position = new Vector3(Mathf.Sin(-2f * Mathf.Deg2Rad), 0f, Mathf.Cos(-2f * Mathf.Deg2Rad)) * 10f;
+            Frames(1);
+            Assert.True(rotator.InPosition);
+            Assert.Equal(0, Debug.ExceptionCount);
+        }
+
+        [Fact]
         public void MusicFadesToTheGameRisesEveryThirdWaveDipsAtWaveEndAndEndsWithAJingle()
         {
             BuildScene(112);
