@@ -127,8 +127,10 @@ namespace IslandDefence
         
         private void OnBuildingSelected(BuildingSelectedEvent e)
         {
-            ConfigureAndShowForBuilding(e.Target);
+            // Selected first, so the disruptor toggle set while configuring writes to this
+            // building and not to the one selected before.
             selectedBuilding = e.Target;
+            ConfigureAndShowForBuilding(e.Target);
 
             // Highlight follows selection so a cancel can clear both together.
             highlightedBuilding = selectedBuilding;

@@ -128,8 +128,15 @@ namespace IslandDefence
 			SteamAPICall_t scoreResultLoad = SteamUserStats.DownloadLeaderboardEntriesForUsers(leaderboard, new CSteamID[] { SteamUser.GetSteamID() }, 1);
 
 			CallResult<LeaderboardScoresDownloaded_t> scoreResultHandler = new CallResult<LeaderboardScoresDownloaded_t>();
-			scoreResultHandler.Set(scoreResultLoad, (scoreResult, success) =>
+			scoreResultHandler.Set(scoreResultLoad, (scoreResult, ioFailure) =>
 			{
+				// A download that failed is reported as a failure, not as an empty list.
+				if (ioFailure)
+				{
+					callback(false, null, theme);
+					return;
+				}
+
 				List<LeaderboardResult> results = new List<LeaderboardResult>();
 
 				int[] additionalDetails = new int[ADDITIONAL_DETAIL_COUNT];
@@ -167,8 +174,15 @@ namespace IslandDefence
 			SteamAPICall_t scoreResultLoad = SteamUserStats.DownloadLeaderboardEntries(leaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, start, end);
 
 			CallResult<LeaderboardScoresDownloaded_t> scoreResultHandler = new CallResult<LeaderboardScoresDownloaded_t>();
-			scoreResultHandler.Set(scoreResultLoad, (scoreResult, success) =>
+			scoreResultHandler.Set(scoreResultLoad, (scoreResult, ioFailure) =>
 			{
+				// A download that failed is reported as a failure, not as an empty list.
+				if (ioFailure)
+				{
+					callback(false, null, theme);
+					return;
+				}
+
 				List<LeaderboardResult> results = new List<LeaderboardResult>();
 
 				int[] additionalDetails = new int[ADDITIONAL_DETAIL_COUNT];

@@ -126,6 +126,11 @@ namespace IslandDefence
             // UpdateWithDetails(null).
             LeaderboardManager.FetchOwnResults(difficulty, (bool success, List<LeaderboardResult> results, int theme) =>
             {
+                // A reply for a tab left before it arrived is dropped.
+                if (theme != difficulty)
+                {
+                    return;
+                }
                 if (!success || results == null || results.Count == 0)
                 {
                     PlayerRow.UpdateWithDetails(null);
@@ -148,6 +153,11 @@ namespace IslandDefence
             LoadingPanel.SetActive(true);
             LeaderboardManager.FetchResults(difficulty, (bool success, List<LeaderboardResult> results, int theme) =>
             {
+                // A reply for a tab left before it arrived is dropped; the new tab's reply fills the rows.
+                if (theme != difficulty)
+                {
+                    return;
+                }
                 LoadingPanel.SetActive(false);
                 if (!success)
                 {

@@ -58,27 +58,34 @@ namespace IslandDefence
 
         private void OnConfirmButtonClicked()
         {
-            if (okButtonCallback != null)
+            // The callbacks are cleared, the dialog closed and back handling released before the
+            // callback runs, so a later click cannot repeat it, the back key cannot reach the old
+            // cancel, and a dialog the callback opens stays open.
+            UnityAction callback = okButtonCallback;
+            okButtonCallback = null;
+            cancelButtonCallback = null;
+            HideModal();
+            UIManager.GoBackCallback = null;
+            if (callback != null)
             {
-                okButtonCallback.Invoke();
+                callback.Invoke();
             }
             SoundEffectManager.PlaySound(SoundEffectName.UIButtonPress, Vector3.zero, true, 0, false);
-            // The callback is cleared after one use so a later click cannot repeat it.
-            okButtonCallback = null;
-            HideModal();
         }
 
         private void OnCancelButtonClicked()
         {
-            if (cancelButtonCallback != null)
-            {
-                cancelButtonCallback.Invoke();
-            }
-            SoundEffectManager.PlaySound(SoundEffectName.UIButtonBack, Vector3.zero, true, 0, false);
+            // Cleared and closed before the callback runs, as on confirm.
+            UnityAction callback = cancelButtonCallback;
             cancelButtonCallback = null;
             HideModal();
             // Back handling is released when the dialog closes through cancel.
             UIManager.GoBackCallback = null;
+            if (callback != null)
+            {
+                callback.Invoke();
+            }
+            SoundEffectManager.PlaySound(SoundEffectName.UIButtonBack, Vector3.zero, true, 0, false);
         }
     }
 }

@@ -464,8 +464,8 @@ namespace IslandDefence
                                             },
                                             (float t, float nt) =>
                                             {
-                                                //Raise pitch
-                                                inGameMusicSource.pitch = 1.0f + Mathf.Lerp(PITCH_SEMITONES[i - 1] / MIN_LOW_PASS,
+                                                //Raise pitch, from the last step's pitch (past the table's end, the last entry)
+                                                inGameMusicSource.pitch = 1.0f + Mathf.Lerp(PITCH_SEMITONES[Mathf.Min(i, newWave / MUSIC_PITCH_UP_WAVE_INTERVAL - 1)] / MIN_LOW_PASS,
                                                                                      PITCH_SEMITONES[i] / MIN_LOW_PASS,
                                                                                      nt);
                                             },

@@ -62,9 +62,10 @@ namespace IslandDefence {
             // Read before the resolution event so that SetResolution uses the saved fullscreen
             // mode.
             Fullscreen = PlayerPrefs.GetInt(Constants.PREFERRED_FULLSCREEN_KEY, 1) == 1;
-            // -1 means no resolution was saved, and in that case the current screen mode is kept.
+            // -1 means no resolution was saved, and in that case the current screen mode is kept;
+            // so it is when the saved index is not in this display's list.
             int prefResIndex = PlayerPrefs.GetInt(Constants.PREFERRED_RESOLUTION_KEY, -1);
-            if (prefResIndex > -1) {
+            if (prefResIndex > -1 && prefResIndex < Screen.resolutions.Length) {
                 EventSystem.Publish(new ResolutionChangedEvent(prefResIndex));
             }
             // Stored values are clamped to each setting's range before use: water 0–1, shadows

@@ -53,8 +53,8 @@ namespace IslandDefence
 		private void LateUpdate ()
 		{
 			// Until Initialise is called the panels are not repositioned, so LateUpdate never
-			// touches paths before they exist.
-			if (!initialised)
+			// touches paths before they exist; nor on a map without a complete route.
+			if (!initialised || EnemyPathManager.SelectedGroundPath == null)
 			{
 				return;
 			}
@@ -150,9 +150,9 @@ namespace IslandDefence
 					icon.Count = Mathf.Clamp (icon.Count - 1, 0, 1000);
 				}
 
-				// Inactive, previously used icons keep a count of zero, so they do not block
-				// hiding the panel.
-				if (allHidden && icon.Count != 0)
+				// Inactive, previously used icons may keep a count from a wave cut short, so only
+				// icons shown for this wave can block hiding the panel.
+				if (allHidden && icon.Count != 0 && icon.gameObject.activeSelf)
 				{
 					allHidden = false;
 				}

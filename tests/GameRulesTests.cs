@@ -64,6 +64,40 @@ namespace IslandDefence.Tests
             Assert.False(PlayerSettings.EdgeScrolling);
             Assert.Equal(Screen.resolutions[0].width, Screen.width);
         }
+
+        [Fact]
+        public void ASavedResolutionThisDisplayLacksKeepsTheScreenAndTheRestLoads()
+        {
+            int width = Screen.width;
+            PlayerPrefs.SetInt(Constants.PREFERRED_RESOLUTION_KEY, Screen.resolutions.Length);
+            PlayerPrefs.SetInt(Constants.PREFERRED_EDGE_SCROLLING, 0);
+
+            LoadSettings();
+
+            Assert.Equal(width, Screen.width);
+            Assert.False(PlayerSettings.EdgeScrolling);
+        }
+    }
+
+    public class DialogTests : SceneTest
+    {
+        [Fact]
+        public void AConfirmReleasesTheBackKeyAndADialogItOpensStaysOpen()
+        {
+            BuildScene(112);
+            ModalController modal = Object.FindObjectOfType<ModalController>();
+            int cancelled = 0;
+            ModalController.ShowModal("First", "Yes", () => { }, "No", () => cancelled++);
+            modal.ConfirmButton.onClick.Invoke();
+            Input.Press("Pause Menu");
+            Frames(1);
+            Assert.Equal(0, cancelled);
+
+            ModalController.ShowModal("First", "Yes", () => ModalController.ShowModal("Second", "Yes", null, "No"), "No");
+            modal.ConfirmButton.onClick.Invoke();
+            Assert.True(ModalController.ModalOpen);
+            Assert.Equal("Second", modal.Content.text);
+        }
     }
 
     public class WaveGeneratorTests : SceneTest

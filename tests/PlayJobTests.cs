@@ -51,7 +51,12 @@ namespace IslandDefence.Tests
                 "show Bar 1", "leave Upgrade Button", "click Upgrade Button", "click Target Strongest Button",
                 "set Prioritise Disruptors Toggle true", "frames 1", "show Building Info Panel", "show HUD/Resource Text",
                 "point 214 146", "press Cancel", "frames 1", "show Canvas", "press Select", "click Sell Button", "frames 2",
-                "show HUD/Resource Text", "world Placed Player Buildings").AssertClean();
+                "show HUD/Resource Text", "world Placed Player Buildings",
+                // Two towers: selecting the second keeps the first one's disruptor choice.
+                "click Gun Tower", "point 214 146", "press Select", "click Gun Tower", "point 194 114", "press Select",
+                "frames 1", "point 214 146", "press Select", "frames 1", "set Prioritise Disruptors Toggle true",
+                "point 194 114", "press Select", "frames 1", "show Prioritise Disruptors Toggle", "point 214 146",
+                "press Select", "frames 1", "show Prioritise Disruptors Toggle").AssertClean();
 
             Assert.Contains("outline on", run.After("world Gun Tower/Model"));
             string panel = run.After("show Building Info Panel");
@@ -69,6 +74,8 @@ namespace IslandDefence.Tests
             Assert.DoesNotContain("Building Info Panel", run.After("show Canvas"));
             Assert.Contains("Text \"207\"", run.After("show HUD/Resource Text", 2));
             Assert.DoesNotContain("Gun Tower", run.After("world Placed Player Buildings"));
+            Assert.Contains("isOn=false", run.After("show Prioritise Disruptors Toggle"));
+            Assert.Contains("isOn=true", run.After("show Prioritise Disruptors Toggle", 2));
         }
 
         [Fact]
