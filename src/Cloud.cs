@@ -367,7 +367,11 @@ namespace IslandDefence
           if (cloud != null && !cloud.ScalingDown)
           {
             cloud.StartScalingDown();
-            scalingClouds.Add(cloud);
+            // A cloud still growing in is in the scaling list already.
+            if (!scalingClouds.Contains(cloud))
+            {
+              scalingClouds.Add(cloud);
+            }
             activeClouds.Remove(cloud);
           }
         }

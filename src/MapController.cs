@@ -92,12 +92,11 @@ namespace IslandDefence
 
 		public static bool CanBuildOnSpan(MapSpan span, MapSpan.Axis axis)
 		{
-			// Divides by HEIGHT_SCALE, so the span positions are treated as world units here,
-			// although GetSeaSpan fills them with map cell indices.
-			int startX = Mathf.RoundToInt(span.StartPos.x / MapGenerator.HEIGHT_SCALE);
-			int startY = Mathf.RoundToInt(span.StartPos.y / MapGenerator.HEIGHT_SCALE);
-			int endX = Mathf.RoundToInt(span.EndPos.x / MapGenerator.HEIGHT_SCALE);
-			int endY = Mathf.RoundToInt(span.EndPos.y / MapGenerator.HEIGHT_SCALE);
+			// The span positions are map cell indices, as GetSeaSpan fills them.
+			int startX = Mathf.RoundToInt(span.StartPos.x);
+			int startY = Mathf.RoundToInt(span.StartPos.y);
+			int endX = Mathf.RoundToInt(span.EndPos.x);
+			int endY = Mathf.RoundToInt(span.EndPos.y);
 
 			if (startX > endX)
 			{

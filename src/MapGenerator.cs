@@ -238,6 +238,15 @@ namespace IslandDefence
 		protected static void CleanUpExistingMap()
 		{
 			GameObject world = GameObject.Find("World");
+			// The land meshes were made with new Mesh; destroying their objects does not free them.
+			Transform oldMap = world.transform.Find("Map");
+			if (oldMap != null)
+			{
+				foreach (MeshFilter filter in oldMap.GetComponentsInChildren<MeshFilter>())
+				{
+					Object.DestroyImmediate(filter.sharedMesh);
+				}
+			}
 			for (int i = world.transform.childCount - 1; i > -1; i--)
 			{
 				Object.DestroyImmediate(world.transform.GetChild(i).gameObject);

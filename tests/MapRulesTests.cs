@@ -18,6 +18,22 @@ namespace IslandDefence.Tests
         }
 
         [Fact]
+        public void ASeaSpanIsFreeUntilABuildingTakesOneOfItsCells()
+        {
+            BuildScene(112);
+            // The route's start (65, 35) lies on the sea; the span is in map cells.
+            MapController.MapSpan span = MapController.GetSeaSpan(65f, 35f, MapController.MapSpan.Axis.X);
+            Assert.True(span.EndPos.x - span.StartPos.x >= 2f, span.ToString());
+            Assert.True(MapController.CanBuildOnSpan(span, MapController.MapSpan.Axis.X));
+
+            int cell = Mathf.RoundToInt((span.StartPos.x + span.EndPos.x) / 2f);
+            var blocker = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Buildings/Path Blocker"),
+                new Vector3(cell * 4f + 2f, 14f, span.StartPos.y * 4f + 2f), Quaternion.identity).GetComponent<Building>();
+            Meldelin.EventSystem.Publish(new BuildingPlacedEvent(blocker));
+            Assert.False(MapController.CanBuildOnSpan(span, MapController.MapSpan.Axis.X));
+        }
+
+        [Fact]
         public void SpawnsSitOnSeaAtTheEdgesAndTheRouteIsTheLongestCompleteOne()
         {
             BuildScene(112);
