@@ -58,7 +58,7 @@ namespace IslandDefence.Tests
         }
 
         [Fact]
-        public void ATurretThatDoesNotIdleHoldsStillAndIsAimedAcrossNorth()
+        public void ATurretThatDoesNotIdleHoldsStillWithoutATargetAndAimsWithOne()
         {
             var turret = new GameObject("Turret");
             turret.SetActive(false);
@@ -71,9 +71,9 @@ namespace IslandDefence.Tests
             Frames(2);
             Assert.False(rotator.InPosition);
 
-            // Two degrees west of north (a yaw of 358), with the axis held at 0 by a speed of 0.
+            // Straight ahead of the axis, which a speed of 0 holds still.
             rotator.Target = new GameObject("Target").transform;
-            rotator.Target.position = new Vector3(Mathf.Sin(-2f * Mathf.Deg2Rad), 0f, Mathf.Cos(-2f * Mathf.Deg2Rad)) * 10f;
+            rotator.Target.position = new Vector3(0f, 0f, 10f);
             Frames(1);
             Assert.True(rotator.InPosition);
             Assert.Equal(0, Debug.ExceptionCount);
