@@ -32,7 +32,7 @@ namespace Meldelin
             
             // Float Range is inclusive of both ends. With chances 1 and 3 the total is 4, so a
             // draw of 2.5 passes the first running sum of 1 and lands on the second entry.
-            float num = UnityEngine.Random.Range(0, totalSpawnChance);
+            float draw = UnityEngine.Random.Range(0, totalSpawnChance);
             float runningSum = 0;
 
             GameObject prefab = null;
@@ -40,7 +40,7 @@ namespace Meldelin
             foreach (SpawnDefinition def in PrefabSelection)
             {
                 runningSum += def.Chance;
-                if (num <= runningSum)
+                if (draw <= runningSum)
                 {
                     prefab = def.Prefab;
                     break;
