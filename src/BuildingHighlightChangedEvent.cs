@@ -13,10 +13,10 @@ namespace IslandDefence
         /// <summary>
         /// A null target means no building is highlighted any more.
         /// </summary>
-        public BuildingHighlightChangedEvent(Building b)
+        public BuildingHighlightChangedEvent(Building target)
         {
             // Null is passed when the cursor leaves all buildings or construction starts.
-            Target = b;
+            Target = target;
         }
     }
 }

@@ -9,9 +9,9 @@ namespace IslandDefence
 	{ 
 		public Building Target;
 
-		public BuildingPlacedEvent(Building b)
+		public BuildingPlacedEvent(Building target)
 		{
-			Target = b;
+			Target = target;
 		}
 	}
 }

@@ -14,10 +14,10 @@ namespace IslandDefence
         /// Leaves Target null until it is assigned.
         /// </summary>
         public BuildingSelectedEvent() { }
-        public BuildingSelectedEvent(Building b)
+        public BuildingSelectedEvent(Building target)
         {
             // Whoever receives this event reads the target from it.
-            Target = b;
+            Target = target;
         }
     }
 }

@@ -7,9 +7,9 @@ namespace IslandDefence
     {
         public GuideArticle Article;
 
-        public SetCurrentArticleEvent(GuideArticle a)
+        public SetCurrentArticleEvent(GuideArticle article)
         {
-            Article = a;
+            Article = article;
         }
     }
 }
