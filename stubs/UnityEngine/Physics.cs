@@ -264,11 +264,11 @@ namespace UnityEngine
             List<Collider> live = LiveColliders(AllLayers);
             int count = live.Count;
             var shapes = new Shape[count];
-            var has = new bool[count];
+            var hasShape = new bool[count];
             var owners = new Rigidbody[count];
             for (int i = 0; i < count; i++)
             {
-                has[i] = live[i].TryGetShape(out shapes[i]);
+                hasShape[i] = live[i].TryGetShape(out shapes[i]);
                 owners[i] = live[i].AttachedBody;
             }
 
@@ -276,14 +276,14 @@ namespace UnityEngine
             var stayed = new List<Contact>();
             for (int i = 0; i < count; i++)
             {
-                if (owners[i] == null || !has[i])
+                if (owners[i] == null || !hasShape[i])
                 {
                     continue;
                 }
                 for (int j = 0; j < count; j++)
                 {
                     // A pair where both sides have bodies is seen twice; take it once.
-                    if (i == j || !has[j] || (owners[j] != null && j < i) || ReferenceEquals(owners[i], owners[j]))
+                    if (i == j || !hasShape[j] || (owners[j] != null && j < i) || ReferenceEquals(owners[i], owners[j]))
                     {
                         continue;
                     }
