@@ -130,7 +130,7 @@ namespace UnityEngine.AI
         private long carveSignature;
 
         /// <summary>Paths found since the carved cells last changed, by their two ends.</summary>
-        private readonly Dictionary<(int, int, float, float, float, float, float, float), (Vector3[], bool)> found =
+        private readonly Dictionary<(int, int, float, float, float, float, float, float), (Vector3[], bool)> foundPaths =
             new Dictionary<(int, int, float, float, float, float, float, float), (Vector3[], bool)>();
 
         private readonly float[] cost;
@@ -302,7 +302,7 @@ namespace UnityEngine.AI
             if (signature != carveSignature)
             {
                 carveSignature = signature;
-                found.Clear();
+                foundPaths.Clear();
             }
         }
 
@@ -342,7 +342,7 @@ namespace UnityEngine.AI
         }
 
         /// <summary>Whether one may step from cell i to its neighbour by (dx, dz), one of them zero.</summary>
-        private bool Step(int i, int dx, int dz)
+        private bool CanStep(int i, int dx, int dz)
         {
             byte bit = dx > 0 ? PlusX : dx < 0 ? MinusX : dz > 0 ? PlusZ : MinusZ;
             return (links[i] & bit) != 0 && Open(i + dx + dz * width);
@@ -354,17 +354,17 @@ namespace UnityEngine.AI
             // The grid only changes through carving, so a repeated query is answered from the last search.
             var key = (startCell, endCell, start.x, start.y, start.z, end.x, end.y, end.z);
             (Vector3[], bool) known;
-            if (found.TryGetValue(key, out known))
+            if (foundPaths.TryGetValue(key, out known))
             {
                 complete = known.Item2;
                 return (Vector3[])known.Item1.Clone();
             }
-            if (found.Count > 1024)
+            if (foundPaths.Count > 1024)
             {
-                found.Clear();
+                foundPaths.Clear();
             }
             Vector3[] corners = Search(startCell, start, endCell, end, out complete);
-            found[key] = (corners, complete);
+            foundPaths[key] = (corners, complete);
             return (Vector3[])corners.Clone();
         }
 
@@ -414,7 +414,7 @@ namespace UnityEngine.AI
                         float stepCost;
                         if (dx == 0 || dz == 0)
                         {
-                            if (!Step(i, dx, dz))
+                            if (!CanStep(i, dx, dz))
                             {
                                 continue;
                             }
@@ -423,7 +423,7 @@ namespace UnityEngine.AI
                         else
                         {
                             // Diagonals only where both ways round the corner are open.
-                            if (!Step(i, dx, 0) || !Step(i + dx, 0, dz) || !Step(i, 0, dz) || !Step(i + dz * width, dx, 0))
+                            if (!CanStep(i, dx, 0) || !CanStep(i + dx, 0, dz) || !CanStep(i, 0, dz) || !CanStep(i + dz * width, dx, 0))
                             {
                                 continue;
                             }
@@ -525,7 +525,7 @@ namespace UnityEngine.AI
                 int i = z * width + x;
                 if (nextX < nextZ)
                 {
-                    if (x + stepX < 0 || x + stepX >= width || !Step(i, stepX, 0))
+                    if (x + stepX < 0 || x + stepX >= width || !CanStep(i, stepX, 0))
                     {
                         return false;
                     }
@@ -534,7 +534,7 @@ namespace UnityEngine.AI
                 }
                 else
                 {
-                    if (z + stepZ < 0 || z + stepZ >= length || !Step(i, 0, stepZ))
+                    if (z + stepZ < 0 || z + stepZ >= length || !CanStep(i, 0, stepZ))
                     {
                         return false;
                     }
