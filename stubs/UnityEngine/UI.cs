@@ -11,7 +11,7 @@ namespace UnityEngine.UI
     /// <summary>Base of the components that draw: a tint colour.</summary>
     public abstract class Graphic : UIBehaviour
     {
-        public Color color = new Color(1f, 1f, 1f, 1f);
+        public Color color = Color.white;
 
         internal static string Number(float value)
         {
