@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IslandDefence.Tests
 {
-    public class PrefabSpawnerComponentJobTests : SceneTest
+    public class PrefabSpawnerComponentTests : SceneTest
     {
         [Fact]
         public void SpawnsTheWeightedPickInPlaceThenRemovesItself()
@@ -47,7 +47,7 @@ namespace IslandDefence.Tests
         }
     }
 
-    public class PathSelectorComponentJobTests : SceneTest
+    public class PathSelectorComponentTests : SceneTest
     {
         private static void SetRouteChosen(bool chosen)
         {
@@ -107,7 +107,7 @@ namespace IslandDefence.Tests
         }
     }
 
-    public class WheelControllerComponentJobTests : SceneTest
+    public class WheelControllerComponentTests : SceneTest
     {
         [Fact]
         public void HoldingUpSpinsItAndSetsTheMotionAmount()
@@ -135,7 +135,7 @@ namespace IslandDefence.Tests
         }
     }
 
-    public class MaterialFactoryComponentJobTests : SceneTest
+    public class MaterialFactoryComponentTests : SceneTest
     {
         [Fact]
         public void OneMaterialPerShaderUntilDisposed()

@@ -8,7 +8,7 @@ namespace IslandDefence.Tests
     /// Playing: building, selection, waves, combat, speed, game over, camera and music, each played
     /// through the start program on the map of code 112, whose sea route passes land at (214, 146).
     /// </summary>
-    public class PlayJobTests
+    public class PlayTests
     {
         private const string NEW_GAME = "wait 3\nclick New Game\ntype Map Code Input 112\nclick Start Button\n";
 

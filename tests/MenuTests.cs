@@ -10,7 +10,7 @@ namespace IslandDefence.Tests
     /// <summary>
     /// The start, the menus and the map, each played through the start program as a player would.
     /// </summary>
-    public class MenuJobTests
+    public class MenuTests
     {
         [Fact]
         public void StartShowsATipThenReadyThenTheMainMenuWithMusic()
