@@ -477,13 +477,13 @@ namespace IslandDefence
 
         private void SetupSoundEffectsSlider()
         {
-            Slider musicSlider = OptionsMenu.transform.Find("Panel").Find("Sound Effects Slider").GetComponent<Slider>();
+            Slider soundEffectsSlider = OptionsMenu.transform.Find("Panel").Find("Sound Effects Slider").GetComponent<Slider>();
             // The same 0..1 to slider scaling as the music slider applies here.
-            musicSlider.value = Mathf.Round(PlayerSettings.SoundEffectVolume * musicSlider.maxValue);
+            soundEffectsSlider.value = Mathf.Round(PlayerSettings.SoundEffectVolume * soundEffectsSlider.maxValue);
 
-            musicSlider.onValueChanged.AddListener((newVal) =>
+            soundEffectsSlider.onValueChanged.AddListener((newVal) =>
             {
-                EventSystem.Publish<SoundEffectVolumeChangedEvent>(new SoundEffectVolumeChangedEvent(musicSlider.normalizedValue));
+                EventSystem.Publish<SoundEffectVolumeChangedEvent>(new SoundEffectVolumeChangedEvent(soundEffectsSlider.normalizedValue));
                 SoundEffectManager.PlaySound(SoundEffectName.UISliderMove, Vector3.zero, true);
             });
         }
