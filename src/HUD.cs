@@ -90,7 +90,7 @@ namespace IslandDefence
         {
             // Base per-wave credits scaled by the current theme's difficulty factor and rounded,
             // e.g. 100 × 1.5 gives 150.
-            int creditBonus = UnityEngine.Mathf.RoundToInt(Constants.CREDITS_PER_WAVE * Constants.CREDIT_DIFFICULTY_MODIFIER[(int)PlayerSettings.CurrentTheme]);
+            int creditBonus = UnityEngine.Mathf.RoundToInt(Constants.CREDITS_PER_WAVE * Constants.CREDIT_DIFFICULTY_MODIFIER[PlayerSettings.CurrentTheme]);
             waveCompleteScreen.transform.Find("Completion Bonus").GetComponentInChildren<TMPro.TextMeshProUGUI>().text = creditBonus.ToString();
             int resourceBonus = 0;
             // Sums what every placed harvester yields per wave; zero harvesters give a bonus of 0.

@@ -25,10 +25,10 @@ namespace IslandDefence
         {
             Timer.CreateTimer(this.gameObject, TimeVisible, OnFinished, OnUpdate);
             moveFrom = transform.position;
-            Vector3 uiPosition = Camera.main.WorldToViewportPoint(transform.position);
+            Vector3 viewportPosition = Camera.main.WorldToViewportPoint(transform.position);
             // Offset is applied in viewport space, so 0.1 lifts the text a tenth of the screen
             // regardless of distance.
-            moveTo = Camera.main.ViewportToWorldPoint(uiPosition + (Vector3.up * ScreenPercentToMove));
+            moveTo = Camera.main.ViewportToWorldPoint(viewportPosition + (Vector3.up * ScreenPercentToMove));
             text = GetComponent<TextMeshProUGUI>();
             textColor = text.color;
             OnUpdate(0f, 0f);

@@ -755,7 +755,7 @@ namespace IslandDefence
             // This is the start of the game-over count-up chain. Each stage's completion starts
             // the next: a 2s offset, then the wave count-up over 1s, a 1s gap, the score count-up
             // over 2s, and a final 2s before the buttons unlock. That is about 8s in total.
-            Timer delayTimer = Timer.CreateTimer(gameObject, ANIMATION_OFFSET_TIME, () =>
+            Timer.CreateTimer(gameObject, ANIMATION_OFFSET_TIME, () =>
             {
                 waveCountupTimer.StartTimer(true);
             });

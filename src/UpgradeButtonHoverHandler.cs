@@ -12,8 +12,8 @@ namespace IslandDefence
         {
             // Both callbacks are assigned in Awake, so hovering before Awake runs shows and hides
             // nothing.
-            OnHoverCallback = (HoverCallback) BuildingInfoPanel.ShowUpgradeBars;
-            OnUnhoverCallback = (HoverCallback) BuildingInfoPanel.HideUpgradeBars;
+            OnHoverCallback = BuildingInfoPanel.ShowUpgradeBars;
+            OnUnhoverCallback = BuildingInfoPanel.HideUpgradeBars;
         }
     }
 }
