@@ -108,8 +108,8 @@ namespace IslandDefence
             Vector3 screenRightToLeft = Vector3.zero;
             // The offset scales with building size and flips side with the camera's right
             // direction.
-            screenRightToLeft.x = b.Size.Width * 4 * Camera.main.transform.right.x * -1;
-            screenRightToLeft.y = b.Size.Height / 2f * 4;
+            screenRightToLeft.x = b.Size.Width * Constants.UNIT_SIZE * Camera.main.transform.right.x * -1;
+            screenRightToLeft.y = b.Size.Height / 2f * Constants.UNIT_SIZE;
 
             this.transform.position = Camera.main.WorldToScreenPoint(b.transform.position + screenRightToLeft);
 

@@ -47,7 +47,7 @@ namespace IslandDefence
             });
             SpeedUpButton.onClick.AddListener(() =>
             {
-                Meldelin.EventSystem.Publish(new GameSpeedChangedEvent(3));
+                Meldelin.EventSystem.Publish(new GameSpeedChangedEvent(GameSpeedManager.FAST_SPEED));
             });
 
             // The game starts at normal speed, so only the speed up button is usable.
@@ -67,7 +67,7 @@ namespace IslandDefence
         private void OnGameSpeedChanged(GameSpeedChangedEvent e)
         {
             PlayButton.interactable = e.Speed != 1;
-            SpeedUpButton.interactable = e.Speed != 3;
+            SpeedUpButton.interactable = e.Speed != GameSpeedManager.FAST_SPEED;
         }
 
         private void OnStartGame(StartGameEvent e)

@@ -634,7 +634,7 @@ namespace IslandDefence
             // is handled by GoBackCallback instead.
             if(!PauseMenu.activeSelf && !OptionsMenu.activeSelf)
             {
-                EventSystem.Publish<GameSpeedChangedEvent>(new GameSpeedChangedEvent(0f));
+                EventSystem.Publish<GameSpeedChangedEvent>(new GameSpeedChangedEvent(GameSpeedManager.PAUSED_SPEED));
                 OpenPauseMenu();
             }
             else if (PauseMenu.activeSelf)
@@ -828,7 +828,7 @@ namespace IslandDefence
             // only opens when a game is running, no modal is up and Options is not showing.
             if(Player.IsPlaying && !PauseMenu.activeSelf)
             {
-                EventSystem.Publish<GameSpeedChangedEvent>(new GameSpeedChangedEvent(0f));
+                EventSystem.Publish<GameSpeedChangedEvent>(new GameSpeedChangedEvent(GameSpeedManager.PAUSED_SPEED));
                 HandlePauseButtonPress();
             }
         }
