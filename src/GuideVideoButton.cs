@@ -24,11 +24,11 @@ namespace IslandDefence
             // the event and hides its image.
             Meldelin.EventSystem.Publish(new GuideVideoStartedEvent());
             Target.gameObject.SetActive(true);
-            UnityEngine.RenderTexture renderer = Player.targetTexture;
+            UnityEngine.RenderTexture renderTexture = Player.targetTexture;
             // Releasing and reassigning the render texture clears the last frame of the previous
             // clip.
-            renderer.Release();
-            Player.targetTexture = renderer;
+            renderTexture.Release();
+            Player.targetTexture = renderTexture;
             Player.Stop();
             Player.clip = Clip;
             Player.Play();

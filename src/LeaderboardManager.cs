@@ -100,7 +100,7 @@ namespace IslandDefence
 			SteamAPICall_t scoreUploadLoad = SteamUserStats.UploadLeaderboardScore(leaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, e.Score, highScoreDetails, highScoreDetails.Length);
 
 			CallResult<LeaderboardScoreUploaded_t> scoreUploadHandler = new CallResult<LeaderboardScoreUploaded_t>();
-			scoreUploadHandler.Set(scoreUploadLoad, (res, success) =>
+			scoreUploadHandler.Set(scoreUploadLoad, (res, ioFailure) =>
 			{
 				if (res.m_bSuccess != 1)
 				{

@@ -193,26 +193,26 @@ namespace IslandDefence
 			}
 
 			WaveDefinition currentWave = EnemySpawnManager.CurrentWave;
-			Dictionary<SpawnDefinition.EnemyName, SpawnCounter> spawnDefByName = new Dictionary<SpawnDefinition.EnemyName, SpawnCounter> ();
+			Dictionary<SpawnDefinition.EnemyName, SpawnCounter> spawnCountersByName = new Dictionary<SpawnDefinition.EnemyName, SpawnCounter> ();
 			foreach (SpawnDefinition def in currentWave.GroundSpawns)
 			{
-				if (!spawnDefByName.ContainsKey (def.Name))
+				if (!spawnCountersByName.ContainsKey (def.Name))
 				{
-					spawnDefByName.Add (def.Name, new SpawnCounter ());
+					spawnCountersByName.Add (def.Name, new SpawnCounter ());
 				}
 
 				// Counts how many of this enemy spawn at each level, e.g. three level-1 Tanks give
 				// Levels[1] == 3.
-				++spawnDefByName [def.Name].Levels [def.Level];
+				++spawnCountersByName [def.Name].Levels [def.Level];
 			}
 			foreach (SpawnDefinition def in currentWave.AirSpawns)
 			{
-				if (!spawnDefByName.ContainsKey (def.Name))
+				if (!spawnCountersByName.ContainsKey (def.Name))
 				{
-					spawnDefByName.Add (def.Name, new SpawnCounter ());
+					spawnCountersByName.Add (def.Name, new SpawnCounter ());
 				}
 
-				++spawnDefByName [def.Name].Levels [def.Level];
+				++spawnCountersByName [def.Name].Levels [def.Level];
 			}
 
 			int groundSpawnCount = 0;
@@ -220,12 +220,12 @@ namespace IslandDefence
 			{
 				// Enum.Parse throws if a render-order name has no matching EnemyName value.
 				SpawnDefinition.EnemyName enemyName = (SpawnDefinition.EnemyName) Enum.Parse (typeof (SpawnDefinition.EnemyName), name);
-				if (!spawnDefByName.ContainsKey (enemyName))
+				if (!spawnCountersByName.ContainsKey (enemyName))
 				{
 					continue;
 				}
 
-				SpawnCounter spawnCounter = spawnDefByName [enemyName];
+				SpawnCounter spawnCounter = spawnCountersByName [enemyName];
 				// Throws if no sprite definition was configured for this name.
 				WavePreviewSpriteDefinition spriteDef = spriteDefinitionsByEnemyName [name];
 
@@ -251,12 +251,12 @@ namespace IslandDefence
 			foreach (string name in AIR_UNIT_RENDER_ORDER)
 			{
 				SpawnDefinition.EnemyName enemyName = (SpawnDefinition.EnemyName) Enum.Parse (typeof (SpawnDefinition.EnemyName), name);
-				if (!spawnDefByName.ContainsKey (enemyName))
+				if (!spawnCountersByName.ContainsKey (enemyName))
 				{
 					continue;
 				}
 
-				SpawnCounter spawnCounter = spawnDefByName [enemyName];
+				SpawnCounter spawnCounter = spawnCountersByName [enemyName];
 				WavePreviewSpriteDefinition spriteDef = spriteDefinitionsByEnemyName [name];
 
 				for (int level = 0; level < spawnCounter.Levels.Length; ++level)
