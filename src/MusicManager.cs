@@ -235,22 +235,22 @@ namespace IslandDefence
             soundParent = new GameObject("Sound");
 
             //Menu music group
-            GameObject mlGroup = new GameObject("Menu Music", typeof(AudioSource));
+            GameObject menuMusicGroup = new GameObject("Menu Music", typeof(AudioSource));
             // Every music source sits under the one Sound root.
-            mlGroup.transform.SetParent(soundParent.transform);
+            menuMusicGroup.transform.SetParent(soundParent.transform);
 
             //Source setup
-            menuMusicSource = mlGroup.GetComponent<AudioSource>();
+            menuMusicSource = menuMusicGroup.GetComponent<AudioSource>();
             // The menu and in-game sources loop; the jingles play once.
             menuMusicSource.loop = true;
             menuMusicSource.outputAudioMixerGroup = standardMusicMixerGroup;
 
             //In game music group
-            GameObject igmGroup = new GameObject("In Game Music", typeof(AudioSource));
-            igmGroup.transform.SetParent(soundParent.transform);
+            GameObject inGameMusicGroup = new GameObject("In Game Music", typeof(AudioSource));
+            inGameMusicGroup.transform.SetParent(soundParent.transform);
 
             //Source setup
-            inGameMusicSource = igmGroup.GetComponent<AudioSource>();
+            inGameMusicSource = inGameMusicGroup.GetComponent<AudioSource>();
             inGameMusicSource.loop = true;
             // Goes through the in-game group, so the low pass and in-game volume parameters affect
             // only this source.
@@ -459,14 +459,14 @@ namespace IslandDefence
                                             () =>
                                             {
                                                 // Index 2 gives 1 + 12.246 / 100, a pitch of
-                                                // 1.12246. The divisor is the constant 100.
-                                                inGameMusicSource.pitch = 1.0f + PITCH_SEMITONES[i] / MIN_LOW_PASS;
+                                                // 1.12246.
+                                                inGameMusicSource.pitch = 1.0f + PITCH_SEMITONES[i] / 100.0f;
                                             },
                                             (float t, float nt) =>
                                             {
                                                 //Raise pitch, from the last step's pitch (past the table's end, the last entry)
-                                                inGameMusicSource.pitch = 1.0f + Mathf.Lerp(PITCH_SEMITONES[Mathf.Min(i, newWave / MUSIC_PITCH_UP_WAVE_INTERVAL - 1)] / MIN_LOW_PASS,
-                                                                                     PITCH_SEMITONES[i] / MIN_LOW_PASS,
+                                                inGameMusicSource.pitch = 1.0f + Mathf.Lerp(PITCH_SEMITONES[Mathf.Min(i, newWave / MUSIC_PITCH_UP_WAVE_INTERVAL - 1)] / 100.0f,
+                                                                                     PITCH_SEMITONES[i] / 100.0f,
                                                                                      nt);
                                             },
                                             true,
