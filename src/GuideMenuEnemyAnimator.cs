@@ -55,7 +55,7 @@ namespace IslandDefence
             {
                 // Subtracting instead of resetting keeps the overshoot, so the one second rhythm
                 // does not drift.
-                timeout -= 1;
+                timeout -= CYCLE_TIMEOUT;
                 foreach (Animatable animatable in Animatables)
                 {
                     animatable.Cycle();

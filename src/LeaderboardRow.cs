@@ -38,7 +38,7 @@ namespace IslandDefence
                 }
                 catch (Exception)
                 {
-                    Name.text = "-";
+                    Name.text = NULL_STRING;
                 }
                 Seed.text = NULL_STRING;
                 Score.text = NULL_STRING;

@@ -9,7 +9,7 @@ namespace IslandDefence {
     /// since it restores them from PlayerPrefs and subscribes the handlers that apply changes.
     /// </summary>
     public class PlayerSettings {
-        public static int[] HighScores = new int[3];
+        public static int[] HighScores = new int[Constants.NUM_THEMES];
         protected static Object Singleton;
 
         /// <summary>
