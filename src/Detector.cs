@@ -65,7 +65,7 @@ namespace IslandDefence
 
 			//Note - it's faster to just sort everything every time we want a new target
 
-			GameObject firstDisruptor = null;
+			GameObject firstEnemy = null;
 
 			if (detectionList.Count > 0)
 			{
@@ -82,18 +82,16 @@ namespace IslandDefence
 							return enemy.gameObject;
 						}
 
-						// Despite the name, this holds the first enemy of any kind, used when no
-						// Disruptor is in range.
-						if (firstDisruptor == null)
+						if (firstEnemy == null)
 						{
 							//Store the first enemy we find, in case there are no disruptors
-							firstDisruptor = enemy.gameObject;
+							firstEnemy = enemy.gameObject;
 						}
 					}
 				}
 			}
 
-			return firstDisruptor;
+			return firstEnemy;
 		}
 
 		/// <summary>

@@ -71,7 +71,7 @@ namespace IslandDefence {
         protected float maxHealth;
         protected int cashReward;
 
-        protected MaterialSwitcher detail;
+        protected MaterialSwitcher materialSwitcher;
         protected NavMeshAgent navMeshAgent;
         protected BoxCollider collider;
         protected Rigidbody rigidbody;
@@ -121,7 +121,7 @@ namespace IslandDefence {
             // the enemy.
             rigidbody.isKinematic = true;
 
-            detail = GetComponent<MaterialSwitcher>();
+            materialSwitcher = GetComponent<MaterialSwitcher>();
 
             // maxHealth is still 0 here, so the enemy counts as Dead until SetLevel sets its
             // stats.
@@ -204,15 +204,15 @@ namespace IslandDefence {
                     Vector3[] pathCorners = EnemyPathManager.GetGroundPath().corners;
                     int i = 0;
                     Vector3 nearestPathPoint = Vector3.zero;
-                    float nearestPoint = float.MaxValue;
+                    float nearestDistance = float.MaxValue;
                     Vector3 currentPos = transform.position;
 
                     do {
                         float dist = Vector3.Distance(currentPos, pathCorners[i]);
 
-                        if(dist < nearestPoint) {
+                        if(dist < nearestDistance) {
                             nearestPathPoint = pathCorners[i];
-                            nearestPoint = dist;
+                            nearestDistance = dist;
                         }
 
                         i++;
@@ -305,12 +305,12 @@ namespace IslandDefence {
             healthbar.MaxValue = maxHealth;
             healthbar.Value = Health;
 
-            detail.SetLevel(level);
+            materialSwitcher.SetLevel(level);
 
             temporalModifiedSpeed = LevelConfig[level].Speed;
 
             // Big units are detected by name, and they choose the large explosion effect.
-            damageParticleSystem.Setup(maxHealth, detail.MaterialTiers[level].color, Size.y, name.Contains("Fortress") || name.Contains("Dreadnought"));
+            damageParticleSystem.Setup(maxHealth, materialSwitcher.MaterialTiers[level].color, Size.y, name.Contains("Fortress") || name.Contains("Dreadnought"));
 
             if (navMeshAgent != null)
             {

@@ -370,10 +370,10 @@ namespace IslandDefence
                             // Falloff is linear from the impact: with radius 8, an enemy 6 away
                             // gets (8-6)/8 = 0.25 of Damage. The sweep also reaches enemies
                             // beyond the radius; they take nothing.
-                            float s = (sphereCastRadius - Vector3.Distance(impact, h.collider.transform.position)) / sphereCastRadius;
-                            if (s > 0f)
+                            float damageMultiple = (sphereCastRadius - Vector3.Distance(impact, h.collider.transform.position)) / sphereCastRadius;
+                            if (damageMultiple > 0f)
                             {
-                                enemy.TakeDamage(s * Damage);
+                                enemy.TakeDamage(damageMultiple * Damage);
                             }
                         }
                     }

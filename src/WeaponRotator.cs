@@ -161,11 +161,11 @@ namespace IslandDefence
 
                 // A pitch held at a clamp limit counts as aimed, so targets beyond the pitch range
                 // still allow firing once yaw lines up.
-                bool b = (Mathf.Approximately(MaxPitchAngle, pitchrot) || Mathf.Approximately(MinPitchAngle, pitchrot) 
+                bool pitchAtLimit = (Mathf.Approximately(MaxPitchAngle, pitchrot) || Mathf.Approximately(MinPitchAngle, pitchrot) 
                          || Mathf.Approximately(MaxPitchAngle, pitchrot - 360) || Mathf.Approximately(MinPitchAngle, pitchrot - 360));
 
                 // Angles are compared the short way round, so 359 and 1 are 2 degrees apart.
-                InPosition = Mathf.Abs(Mathf.DeltaAngle(YawAxis.localEulerAngles.y, lookAtRot.y)) <= IN_RANGE_ANGLE_LIMIT && (b || Mathf.Abs(Mathf.DeltaAngle(PitchAxis.localEulerAngles.x, lookAtRot.x)) <= IN_RANGE_ANGLE_LIMIT);
+                InPosition = Mathf.Abs(Mathf.DeltaAngle(YawAxis.localEulerAngles.y, lookAtRot.y)) <= IN_RANGE_ANGLE_LIMIT && (pitchAtLimit || Mathf.Abs(Mathf.DeltaAngle(PitchAxis.localEulerAngles.x, lookAtRot.x)) <= IN_RANGE_ANGLE_LIMIT);
             }
 
             // Aiming at the idle point never counts as aimed, so an idle turret cannot fire.
