@@ -151,7 +151,7 @@ namespace IslandDefence {
                 float heightAtCurrentPosition = MapController.GetHeightAt(transform.position.x, transform.position.z);
 
                 // Find height
-                heightAtCurrentPosition = Mathf.Max(heightAtCurrentPosition, 14f);
+                heightAtCurrentPosition = Mathf.Max(heightAtCurrentPosition, MapGenerator.SEA_LEVEL);
                 heightAtCurrentPosition += FLYING_UNIT_GROUND_OFFSET;
 
                 // Find forwards
@@ -177,7 +177,7 @@ namespace IslandDefence {
                 {
                     Vector3 nextPosition = transform.position + transform.forward;
                     // Looks one unit ahead so the climb begins before rising terrain is reached.
-                    heightAtCurrentPosition = Mathf.Max(MapController.GetHeightAt(nextPosition.x, nextPosition.z), 14f);
+                    heightAtCurrentPosition = Mathf.Max(MapController.GetHeightAt(nextPosition.x, nextPosition.z), MapGenerator.SEA_LEVEL);
                     heightAtCurrentPosition += FLYING_UNIT_GROUND_OFFSET;
 
                     targetPosition.y = Mathf.Lerp(transform.position.y, heightAtCurrentPosition, ClimbSpeed * Time.deltaTime);

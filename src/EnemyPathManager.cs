@@ -102,7 +102,7 @@ namespace IslandDefence
                 EnemyPath newPath = new EnemyPath();
                 // Map Vector2 (x, y) becomes world (x, 14, y); 14 is the same height later used
                 // for the edge orb points.
-                newPath.StartLocation = new Vector3(spawn.x, 14f, spawn.y);
+                newPath.StartLocation = new Vector3(spawn.x, MapGenerator.SEA_LEVEL, spawn.y);
                 newPath.Connections = new List<PathConnection>();
                 paths.Add(newPath);
             }
@@ -154,7 +154,7 @@ namespace IslandDefence
                 // Set spawns of human orbs
                 float mapSize = 384f;
                 float halfMapSize = mapSize / 2f;
-                float orbYPos = 14f;
+                float orbYPos = MapGenerator.SEA_LEVEL;
                 Vector3[] edgeSpawnPoints = new Vector3[]
                 {
                     new Vector3(halfMapSize, orbYPos, 0f),
@@ -183,8 +183,8 @@ namespace IslandDefence
                 }
 
                 // Air points sit 18 units above their ground points.
-                AirSpawnStart = bestSpawnSpot + Vector3.up * 18f;
-                AirExitPoint = GroundExitPoint + Vector3.up * 18f;
+                AirSpawnStart = bestSpawnSpot + Vector3.up * Enemy.FLYING_UNIT_GROUND_OFFSET;
+                AirExitPoint = GroundExitPoint + Vector3.up * Enemy.FLYING_UNIT_GROUND_OFFSET;
             }
 
             EventSystem.Publish(new NavPathUpdatedEvent());

@@ -107,7 +107,7 @@ namespace IslandDefence
 
             float totalDistance = Vector3.Distance(start, navPath.corners[navPath.corners.Length - 1]);
 
-            float height = Mathf.Max(MapController.GetHeightAt(cursor.x, cursor.z), 14f);
+            float height = Mathf.Max(MapController.GetHeightAt(cursor.x, cursor.z), MapGenerator.SEA_LEVEL);
 
             pathPoints.Add(start);
 
@@ -118,13 +118,13 @@ namespace IslandDefence
             {
                 cursor += direction * 4f;
 
-                float cursorHeight = Mathf.Max(MapController.GetHeightAt(cursor.x, cursor.z), 14f);
+                float cursorHeight = Mathf.Max(MapController.GetHeightAt(cursor.x, cursor.z), MapGenerator.SEA_LEVEL);
 
                 if (!Mathf.Approximately(cursorHeight, height))
                 {
                     height = cursorHeight;
 
-                    pathPoints.Add(new Vector3(cursor.x, cursorHeight + 18f, cursor.z));
+                    pathPoints.Add(new Vector3(cursor.x, cursorHeight + Enemy.FLYING_UNIT_GROUND_OFFSET, cursor.z));
                 }
 
                 distance += 4f;

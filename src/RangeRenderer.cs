@@ -21,7 +21,7 @@ namespace IslandDefence {
         {
             // Keeps the far clip plane just past the height of 14, plus 0.05 of slack. For
             // example, a projector at y = 30 gives 16.05.
-            projector.farClipPlane = Mathf.Abs(projector.transform.position.y - 14) + 0.05f;
+            projector.farClipPlane = Mathf.Abs(projector.transform.position.y - MapGenerator.SEA_LEVEL) + 0.05f;
         }
 
         public void SetRadius(float radius)

@@ -353,7 +353,7 @@ namespace IslandDefence
             if (enemyCollisionMask == -1) enemyCollisionMask = Utilities.GetCollisionMask(new string[] { "Enemy" });
             // The sweep uses four times SplashRadius around the target it hit; casting down by the
             // same distance covers enemies below it.
-            float sphereCastRadius = this.SplashRadius * 4f;
+            float sphereCastRadius = this.SplashRadius * Constants.UNIT_SIZE;
             Vector3 impact = target.transform.position;
             var hits = Physics.SphereCastAll(impact, sphereCastRadius, Vector3.down, sphereCastRadius, enemyCollisionMask);
         
