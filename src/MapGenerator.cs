@@ -139,7 +139,7 @@ namespace IslandDefence
 		/// the tile offset. Vertices are not shared between cells, which keeps the faces
 		/// hard-edged.
 		/// </summary>
-		protected static GameObject GenerateMapTile(int tileX, int tileY, ref int[,] heightMap, ref bool[,] flatnessMap)
+		protected static GameObject GenerateMapTile(int tileX, int tileZ, ref int[,] heightMap, ref bool[,] flatnessMap)
 		{
 			GameObject land = new GameObject("Land", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
 			land.layer = LayerMask.NameToLayer("Ground");
@@ -155,42 +155,40 @@ namespace IslandDefence
 			List<Vector2> uvs = new List<Vector2>(vertices.Length);
 
 			int offsetX = tileX * TILE_SIZE;
-			int offsetZ = tileY * TILE_SIZE;
+			int offsetZ = tileZ * TILE_SIZE;
 
 			float uvDivisor = 1f / (TILE_SIZE * HEIGHT_SCALE);
 
 			for (int triangle = 0; triangle < TILE_SIZE * TILE_SIZE * 2; triangle += 2)
 			{
-				// The loop variable x is the row along world z and z is the column along world x;
-				// the grid coordinates swap them on purpose.
-				int x = triangle / 2 / TILE_SIZE;
-				int z = triangle / 2 - (x * TILE_SIZE);
+				int z = triangle / 2 / TILE_SIZE;
+				int x = triangle / 2 - (z * TILE_SIZE);
 
 				// Grid Coords
 				// 2 3
 				// 0 1
 				// 0-2-3 and 0-1-3 triangles
-				int x0 = z * (int)HEIGHT_SCALE;
+				int x0 = x * (int)HEIGHT_SCALE;
 				int x1 = x0 + (int)HEIGHT_SCALE;
 
-				int z0 = x * (int)HEIGHT_SCALE;
+				int z0 = z * (int)HEIGHT_SCALE;
 				int z1 = z0 + (int)HEIGHT_SCALE;
 
-				Vector3 vert0 = new Vector3(x0, GetNoise(z + offsetX, x + offsetZ), z0);
-				Vector3 vert1 = new Vector3(x0, GetNoise(z + offsetX, x + 1 + offsetZ), z1);
+				Vector3 vert0 = new Vector3(x0, GetNoise(x + offsetX, z + offsetZ), z0);
+				Vector3 vert1 = new Vector3(x0, GetNoise(x + offsetX, z + 1 + offsetZ), z1);
 
-				Vector3 vert2 = new Vector3(x1, GetNoise(z + 1 + offsetX, x + offsetZ), z0);
-				Vector3 vert3 = new Vector3(x1, GetNoise(z + 1 + offsetX, x + 1 + offsetZ), z1);
+				Vector3 vert2 = new Vector3(x1, GetNoise(x + 1 + offsetX, z + offsetZ), z0);
+				Vector3 vert3 = new Vector3(x1, GetNoise(x + 1 + offsetX, z + 1 + offsetZ), z1);
 
 				// All the same means the segment is flat
-				flatnessMap[z + offsetX, x + offsetZ] = Mathf.RoundToInt(Mathf.Max(vert0.y, vert2.y, vert1.y, vert3.y)) == Mathf.RoundToInt(Mathf.Min(vert0.y, vert2.y, vert1.y, vert3.y));
+				flatnessMap[x + offsetX, z + offsetZ] = Mathf.RoundToInt(Mathf.Max(vert0.y, vert2.y, vert1.y, vert3.y)) == Mathf.RoundToInt(Mathf.Min(vert0.y, vert2.y, vert1.y, vert3.y));
 
 				// Neighbouring cells write the same shared corners again; all of them come from
 				// GetNoise on the same coordinates, so the values agree.
-				heightMap[z + offsetX, x + offsetZ] = (int)vert0.y;
-				heightMap[z + offsetX, x + 1 + offsetZ] = (int)vert1.y;
-				heightMap[z + 1 + offsetX, x + offsetZ] = (int)vert2.y;
-				heightMap[z + 1 + offsetX, x + 1 + offsetZ] = (int)vert3.y;
+				heightMap[x + offsetX, z + offsetZ] = (int)vert0.y;
+				heightMap[x + offsetX, z + 1 + offsetZ] = (int)vert1.y;
+				heightMap[x + 1 + offsetX, z + offsetZ] = (int)vert2.y;
+				heightMap[x + 1 + offsetX, z + 1 + offsetZ] = (int)vert3.y;
 
 				int tris = triangle * 3;
 				vertices[tris] = vert0;
@@ -219,8 +217,7 @@ namespace IslandDefence
 				triangles[tris + 5] = tris + 5;
 			}
 
-			List<Vector3> verts = new List<Vector3>(vertices);
-			mesh.SetVertices(verts);
+			mesh.SetVertices(new List<Vector3>(vertices));
 			mesh.SetTriangles(triangles, 0);
 			mesh.SetUVs(0, uvs);
 			mesh.SetUVs(1, uvs);
@@ -397,7 +394,7 @@ namespace IslandDefence
 			noise = Mathf.Pow(noise, 2) * MAX_HEIGHT;
 
 			// Example: 0.8 gives 0.64 * 12 = 7.68, rounded to 8, times 4 gives height 32.
-			return Mathf.Round(noise) * (int)HEIGHT_SCALE;
+			return Mathf.Round(noise) * HEIGHT_SCALE;
 		}
 
 
@@ -429,7 +426,7 @@ namespace IslandDefence
 			}
 
 			// 192 is the centre of the 384 unit map.
-			GameObject sea = Object.Instantiate(seaPrefabs[PlayerSettings.CurrentTheme], new Vector3(192, MAX_HEIGHT, 192), Quaternion.identity, worldTransform);
+			Object.Instantiate(seaPrefabs[PlayerSettings.CurrentTheme], new Vector3(192, MAX_HEIGHT, 192), Quaternion.identity, worldTransform);
 		}
 
 
