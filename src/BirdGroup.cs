@@ -15,7 +15,7 @@ namespace IslandDefence
         /// <summary>
         /// Centre of the 384 by 384 flight area, at flight height.
         /// </summary>
-        protected static readonly Vector3 MID_POINT = new Vector3(192f, 54f, 192f);
+        protected static readonly Vector3 MID_POINT = new Vector3(192f, FLIGHT_HEIGHT, 192f);
 
         protected Vector3 target;
 

@@ -84,9 +84,9 @@ namespace IslandDefence
 
             BoxCollider collider = gameObject.AddComponent<BoxCollider>();
             // For a 2x1 building of height 3, the trigger is 8 by 12 by 4 units.
-            collider.size = new Vector3(Size.Width * 4, Size.Height * 4, Size.Length * 4);
+            collider.size = new Vector3(Size.Width * Constants.UNIT_SIZE, Size.Height * Constants.UNIT_SIZE, Size.Length * Constants.UNIT_SIZE);
             // Raised by half the height so the box sits on the pivot rather than straddling it.
-            collider.center = new Vector3(0, Size.Height * 4 / 2f, 0);
+            collider.center = new Vector3(0, Size.Height * Constants.UNIT_SIZE / 2f, 0);
             collider.isTrigger = true;
 
             Health = MaxHealth;

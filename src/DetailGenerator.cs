@@ -183,7 +183,7 @@ namespace IslandDefence
         }
 
         Instantiate(prefab,
-                    new Vector3(whalePos.x * 4, WHALE_SPAWN_HEIGHT, whalePos.y * 4), 
+                    new Vector3(whalePos.x * Constants.UNIT_SIZE, WHALE_SPAWN_HEIGHT, whalePos.y * Constants.UNIT_SIZE), 
                     Quaternion.Euler(0f, Random.Range(0f, 360f), 0f),
                     detailParent.transform);
       }
@@ -225,7 +225,7 @@ namespace IslandDefence
         for (int z = 0; z < 96; z += 3)
         {
           // Oil sits at or below height 14 with flat padding of 3 tiles, and is placed at y=14.
-          if (MapController.GetHeightAt(x, z) <= 14f &&
+          if (MapController.GetHeightAt(x, z) <= MapGenerator.SEA_LEVEL &&
               MapController.IsAreaFlatEnough(x, z, OIL_PADDING, 0f, true))
           {
             positions.Add(new Vector2(x, z));
@@ -266,7 +266,7 @@ namespace IslandDefence
       foreach (Vector2 pos in chosenPositions)
       {
         GameObject oilInstance = Instantiate(oilPrefab,
-                                             new Vector3(pos.x * 4, 14f, pos.y * 4),
+                                             new Vector3(pos.x * Constants.UNIT_SIZE, MapGenerator.SEA_LEVEL, pos.y * Constants.UNIT_SIZE),
                                              Quaternion.identity,
                                              detailParent.transform);
 
@@ -285,7 +285,7 @@ namespace IslandDefence
           float height = MapController.GetHeightAt(x, z);
           // Ore avoids low ground (14 or below) and heights between 19 and 26, and is placed at
           // terrain height.
-          if (height <= 14f || (height > LOW_ORE_SPAWN_LIMIT && height < HIGH_ORE_SPAWN_LIMIT))
+          if (height <= MapGenerator.SEA_LEVEL || (height > LOW_ORE_SPAWN_LIMIT && height < HIGH_ORE_SPAWN_LIMIT))
           {
             continue;
           }
@@ -329,8 +329,8 @@ namespace IslandDefence
       Ore = new List<GameObject>();
       foreach (Vector2 pos in chosenPositions)
       {
-        float xPos = pos.x * 4;
-        float zPos = pos.y * 4;
+        float xPos = pos.x * Constants.UNIT_SIZE;
+        float zPos = pos.y * Constants.UNIT_SIZE;
 
         GameObject oreInstance = Instantiate(orePrefab,
                                              new Vector3(xPos, MapController.GetHeightAt(xPos, zPos), zPos),
@@ -351,7 +351,7 @@ namespace IslandDefence
       {
         // The radius is in world units: padding 1 gives 3, padding 2 gives 7. This keeps a match
         // inside the tile padding.
-        if (Vector3.Distance(resource.transform.position, position) <= 4 * tilePadding - 1)
+        if (Vector3.Distance(resource.transform.position, position) <= Constants.UNIT_SIZE * tilePadding - 1)
         {
           return true;
         }
@@ -385,10 +385,8 @@ namespace IslandDefence
 
       trees.Clear();
 
-      int treeCount = 0;
-
       // Half a tile, 2 units, in x and z, which centres each tree on its tile.
-      Vector3 offset = Vector3.one * .5f * 4;
+      Vector3 offset = Vector3.one * .5f * Constants.UNIT_SIZE;
       offset.y = 0;
 
       Vector3 position = Vector3.zero;
@@ -401,20 +399,19 @@ namespace IslandDefence
           // resources.
           float height = MapController.GetHeightAt(x, z);
 
-          position.Set(x * 4, height, z * 4);
+          position.Set(x * Constants.UNIT_SIZE, height, z * Constants.UNIT_SIZE);
           position += offset;
 
           if (height >= TREE_MIN_SPAWN_HEIGHT && height <= TREE_MAX_SPAWN_HEIGHT && MapController.IsFlat(position) && Random.value <= TREE_GENERATION_CHANCE)
           {
-            GameObject tree = Instantiate(treePrefab, detailParent.transform) as GameObject;
+            GameObject tree = Instantiate(treePrefab, detailParent.transform);
             tree.transform.position = position;
-            tree.transform.rotation = Quaternion.Euler(0, Random.Range(-22.5f, 22.5f), 0);
+            tree.transform.rotation = Quaternion.Euler(0, Random.Range(-TREE_ROTATION_VARIANCE, TREE_ROTATION_VARIANCE), 0);
             tree.transform.localScale = Vector3.one * Random.Range(0.8f, 1.2f);
 
             // The key is the tile coordinate, so building placement can look up the trees in its
             // footprint.
             trees.Add(new GridReference(x, z), tree);
-            treeCount++;
           }
         }
       }
