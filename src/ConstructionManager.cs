@@ -105,9 +105,9 @@ namespace IslandDefence
                 // When the raycast hit nothing, the empty tag makes CanPlace report an invalid
                 // location.
                 string tag = placementHitInfo.collider == null ? string.Empty : placementHitInfo.collider.tag;
-                string canPlace = buildingBeingPlaced.CanPlace(tag);
+                string placementError = buildingBeingPlaced.CanPlace(tag);
 
-                if (canPlace == null)
+                if (placementError == null)
                 {
                     buildingBeingPlaced.RenderPlaceable();
 
@@ -117,11 +117,11 @@ namespace IslandDefence
                 {
                     buildingBeingPlaced.RenderUnplaceable();
 
-                    TooltipManager.ShowTooltipForPlacement(canPlace);
+                    TooltipManager.ShowTooltipForPlacement(placementError);
                 }
 
                 // Clicks over UI are ignored, so pressing a build button does not also place.
-                if (canPlace == null && Input.GetButtonDown("Select") && !cursorOverUI)
+                if (placementError == null && Input.GetButtonDown("Select") && !cursorOverUI)
                 {
                     buildingBeingPlaced.Place();
                     if (buildingBeingPlaced.GetType() == TOWER_TYPE)
@@ -171,7 +171,6 @@ namespace IslandDefence
 
         private static void CheckAchievements()
         {
-            System.Type towerType = typeof(Tower);
             int towers = 0;
 
             // Starts with every tower id. Each placed tower removes its id, so an empty list means
@@ -180,7 +179,7 @@ namespace IslandDefence
 
             foreach (Building b in PlacedBuildings)
             {
-                if (b != null && b.GetType() == towerType)
+                if (b != null && b.GetType() == TOWER_TYPE)
                 {
                     towers++;
                     unplacedIDs.Remove((b as Tower).Id);
@@ -253,21 +252,21 @@ namespace IslandDefence
                 Vector3 pos = placementHitInfo.point;
 
                 // Half the footprint in world units, e.g. Width 3 gives 6 and Width 1 gives 2.
-                int halfUnitOffsetX = Mathf.RoundToInt(buildingBeingPlaced.Size.Width / 2f * 4f);
-                int halfUnitOffsetZ = Mathf.RoundToInt(buildingBeingPlaced.Size.Length / 2f * 4f);
+                int halfUnitOffsetX = Mathf.RoundToInt(buildingBeingPlaced.Size.Width / 2f * Constants.UNIT_SIZE);
+                int halfUnitOffsetZ = Mathf.RoundToInt(buildingBeingPlaced.Size.Length / 2f * Constants.UNIT_SIZE);
 
                 // Normalise the building position to the nearest grid space
                 pos.x = Mathf.Round(pos.x - halfUnitOffsetX);
                 // Worked example, Width 3 with hit x 13.3: round(7.3) is 7, snapped to 4, plus 6
                 // gives 10. The footprint then spans 4 to 16 on 4-unit cells.
-                pos.x = pos.x - (pos.x % 4);
+                pos.x = pos.x - (pos.x % Constants.UNIT_SIZE);
                 pos.x = pos.x + halfUnitOffsetX;
                 pos.z = Mathf.Round(pos.z - halfUnitOffsetZ);
-                pos.z = pos.z - (pos.z % 4);
+                pos.z = pos.z - (pos.z % Constants.UNIT_SIZE);
                 pos.z = pos.z + halfUnitOffsetZ;
 
                 // Apply the terrain's height to the placement
-                pos.y = Mathf.Max(MapController.GetHeightAt(pos.x, pos.z), 14f);
+                pos.y = Mathf.Max(MapController.GetHeightAt(pos.x, pos.z), MapGenerator.SEA_LEVEL);
 
                 buildingBeingPlaced.transform.position = pos;
 

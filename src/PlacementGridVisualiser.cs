@@ -70,13 +70,13 @@ namespace IslandDefence
 
                 // Each tile is 4 units wide, so this half-width centres the grid. For example, 6
                 // tiles give an offset of 12, placing tiles from -12 to +8.
-                float offset = (numSquares * 4) / 2f;
+                float offset = (numSquares * Constants.UNIT_SIZE) / 2f;
                 for (int x = 0; x < numSquares; x++)
                 {
-                    float realX = x * 4;
+                    float realX = x * Constants.UNIT_SIZE;
                     for (int y = 0; y < numSquares; y++)
                     {
-                        float realY = y * 4;
+                        float realY = y * Constants.UNIT_SIZE;
                         GameObject instance = Instantiate(placementBoxPrefab, transform);
                         instance.transform.localPosition = new Vector3(realX - offset, 0f, realY - offset);
                         PlacementBoxRenderer pbr = new PlacementBoxRenderer();
@@ -96,7 +96,7 @@ namespace IslandDefence
                 return;
             }
             Vector3 pos;
-            float offset = ((size + PADDING) * 4) / 2f;
+            float offset = ((size + PADDING) * Constants.UNIT_SIZE) / 2f;
             // Shifts each tile by half a tile (2 units) so the tile centre sits on the node rather
             // than on its corner.
             float nodeOffset = 2f;
@@ -110,18 +110,18 @@ namespace IslandDefence
                 {
                     Debug.LogError("Renderer not found at " + v.x + "," + v.y);
                 }
-                pbr.Parent.transform.localPosition = new Vector3((v.x * 4f) - offset + nodeOffset,
-                    0f, (v.y * 4f) - offset + nodeOffset);
+                pbr.Parent.transform.localPosition = new Vector3((v.x * Constants.UNIT_SIZE) - offset + nodeOffset,
+                    0f, (v.y * Constants.UNIT_SIZE) - offset + nodeOffset);
                 pos = pbr.Parent.transform.position;
-                float depth = MapController.GetHeightAt(pos.x, pos.z);
-                Vector3 bs = pbr.Parent.transform.localPosition;
+                float height = MapController.GetHeightAt(pos.x, pos.z);
+                Vector3 localPos = pbr.Parent.transform.localPosition;
                 // Tiles never sit below height 14.5, so water tiles stay at the surface. The 0.575
                 // lowers the tile slightly below the terrain.
-                pbr.Parent.transform.localPosition = new Vector3(bs.x, Mathf.Max(14.5f, depth) - yOffset - 0.575f,
-                    bs.z);
+                pbr.Parent.transform.localPosition = new Vector3(localPos.x, Mathf.Max(14.5f, height) - yOffset - 0.575f,
+                    localPos.z);
                 bool canPlaceWithinMap = false;
                 // Heights above 14 count as ground. Heights at or below 14 count as water.
-                if (depth > 14f)
+                if (height > MapGenerator.SEA_LEVEL)
                 {
                     canPlaceWithinMap = canPlaceOnGround && MapController.IsFlat(pos) &&
                                         MapController.CanBuildAt(pos, 1, 1) == null;
