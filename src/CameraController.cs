@@ -71,7 +71,7 @@ namespace IslandDefence
             Camera.main.orthographicSize = zoomTo = MaxOrtho;
 
             // Both the start position and the reset target are fixed at (192, 0, 192).
-            cameraAnchor.transform.position = new Vector3(192f, 0f, 192f);
+            cameraAnchor.position = new Vector3(192f, 0f, 192f);
 
             CreateSeaAmbience();
             
@@ -168,7 +168,7 @@ namespace IslandDefence
             {
                 currentRotation = Mathf.Lerp(currentRotation, rotateTo,
                     Time.unscaledDeltaTime * RotateSpeed);
-                cameraAnchor.transform.rotation = Quaternion.Euler(0f, currentRotation, 0f);
+                cameraAnchor.rotation = Quaternion.Euler(0f, currentRotation, 0f);
             }
         }
 

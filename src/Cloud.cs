@@ -167,20 +167,20 @@ namespace IslandDefence
     private void Update()
     {
       float moveDist = CloudSpeed * Time.deltaTime;
-      cloudParent.transform.position += (Vector3.right * moveDist);
+      cloudParent.position += (Vector3.right * moveDist);
 
       RaycastClouds();
       UpdateScalingClouds();
 
       // Each 4 units of drift matches one grid column: one row is added and the far row starts
       // fading.
-      if (cloudParent.transform.position.x >= nextFadeCheckValue)
+      if (cloudParent.position.x >= nextFadeCheckValue)
       {
         GenerateNewRow();
         FadeOutFurthestRow();
         // Measured from the current position, not by adding 4, so a large frame step cannot queue
         // several rows at once.
-        nextFadeCheckValue = cloudParent.transform.position.x + 4;
+        nextFadeCheckValue = cloudParent.position.x + 4;
       }
     }
 
@@ -276,7 +276,7 @@ namespace IslandDefence
     {
       // The noise sample uses the negated drift, so each new row carries on the noise field
       // instead of repeating it. It is placed at local x=0, which is the upwind edge.
-      int x = ((int)cloudParent.transform.position.x) * -1;
+      int x = ((int)cloudParent.position.x) * -1;
 
       for (int z = 0; z < CLOUD_BOUNDS; z += 4)
       {
@@ -324,7 +324,7 @@ namespace IslandDefence
       if (cloudPool.Count > 0)
       {
         cloud = cloudPool.Dequeue();
-        cloud.Target.gameObject.SetActive(true);
+        cloud.Target.SetActive(true);
         // Pooled clouds get a new size, and their old transform position is overwritten below.
         cloud.Scale = (4 + (Random.value * ScaleMultiplier)) * scaleMod;
       }

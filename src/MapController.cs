@@ -82,7 +82,6 @@ namespace IslandDefence
 
 		protected static void OnBuildingPlaced(BuildingPlacedEvent e)
 		{
-			Vector3 pos = e.Target.transform.position;
 			int width = e.Target.Size.Width;
 			int length = e.Target.Size.Length;
 

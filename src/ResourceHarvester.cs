@@ -19,7 +19,7 @@ namespace IslandDefence
             get
             {
                 // Mathf.RoundToInt rounds halves to even, so 15 at a modifier of 1.5 gives 22.
-                return Mathf.RoundToInt(ResourcesPerWave * Constants.CREDIT_DIFFICULTY_MODIFIER[PlayerSettings.CurrentTheme]); ;
+                return Mathf.RoundToInt(ResourcesPerWave * Constants.CREDIT_DIFFICULTY_MODIFIER[PlayerSettings.CurrentTheme]);
             }
         }
         
