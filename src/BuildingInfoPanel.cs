@@ -333,7 +333,7 @@ namespace IslandDefence
                 // those towers show the second description instead of priority buttons.
                 try
                 {
-                    Detector.TargettingMode myMode = t.Weapon.TargetttingMode;
+                    Detector.TargettingMode myMode = t.Weapon.TargetMode;
                     
                     // Target priority buttons
                     ShowTargetPriority();
@@ -448,7 +448,7 @@ namespace IslandDefence
             
             try
             {
-                t.Weapon.TargetttingMode = mode;
+                t.Weapon.TargetMode = mode;
                 // Reconfigures so the priority buttons' interactable state follows the new mode.
                 ConfigureAndShowForBuilding(selectedBuilding);
             }

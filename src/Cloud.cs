@@ -152,7 +152,7 @@ namespace IslandDefence
       cloudPrefab = Resources.Load("Prefabs/Flora Fauna/Cloud Piece") as GameObject;
       fastNoise = noiseGenerator.fastNoise;
       fastNoise.SetSeed(Random.Range(0, 256000));
-      cloudLayerMask = Utilities.GetLayerMaskForAllExcept("Cloud");
+      cloudLayerMask = Utilities.GetCollisionMask("Cloud");
 
       activeClouds = new HashSet<Cloud>();
       scalingClouds = new List<Cloud>();

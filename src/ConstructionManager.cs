@@ -60,7 +60,7 @@ namespace IslandDefence
         void Awake()
         {
             commandCenterPrefab = Resources.Load<Building>("Prefabs/Command Center");
-            placementLayerMask = Utilities.GetLayerMaskForAllExcept("Ground") | Utilities.GetLayerMaskForAllExcept("Water");
+            placementLayerMask = Utilities.GetCollisionMask("Ground", "Water");
 
             EventSystem.Subscribe<StartConstructionEvent>(OnStartConstruction, this);
             EventSystem.Subscribe<CancelConstructionEvent>(OnConstructionCancelled, this);

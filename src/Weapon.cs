@@ -99,7 +99,7 @@ namespace IslandDefence
             get { return detector != null && detector.TargetsGround;}
             set { detector.TargetsGround = value; }
         }
-        public Detector.TargettingMode TargetttingMode
+        public Detector.TargettingMode TargetMode
         {
             get { return detector.TargetMode; }
             set { detector.TargetMode = value; }

@@ -185,7 +185,7 @@ namespace IslandDefence.Tests
             };
             foreach (var pair in expected)
             {
-                tower.Weapon.TargetttingMode = pair.Key;
+                tower.Weapon.TargetMode = pair.Key;
                 Frames(3, 1f / 60f);
                 Assert.True(pair.Value.transform == tower.Weapon.WeaponRotator.Target, pair.Key + " aimed at " + tower.Weapon.WeaponRotator.Target);
             }
@@ -242,7 +242,7 @@ namespace IslandDefence.Tests
             Vector3 spot = SpotByTheRoute();
             var tower = (Tower)Build("Gun Tower", spot.x, spot.z);
             tower.Weapon.SplashRadius = 1f; // a 4-unit sweep
-            tower.Weapon.TargetttingMode = Detector.TargettingMode.First;
+            tower.Weapon.TargetMode = Detector.TargettingMode.First;
             Enemy target = Spawn("Tank", 0, 12f);
             Enemy near = Spawn("Tank", 0, 14f);     // 2 behind it: inside the splash
             Enemy beyond = Spawn("Tank", 0, 16.8f); // 4.8 behind: past it, its box still inside the sweep

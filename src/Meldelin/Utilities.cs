@@ -42,18 +42,6 @@ namespace Meldelin
         }
 
         /// <summary>
-        /// Despite its name, this returns the mask that reaches only the named layer (the same as
-        /// GetCollisionMask(layer)), because that is how both callers use it: ConstructionManager
-        /// ORs two of them so building placement rays hit Ground | Water, and CloudGenerator uses
-        /// it so the mouse ray and overlap reach only the Cloud layer. An inverted mask would make
-        /// the placement ray hit everything and the cloud ray hit everything but clouds.
-        /// </summary>
-        public static int GetLayerMaskForAllExcept(string layer)
-        {
-            return GetCollisionMask(layer);
-        }
-
-        /// <summary>
         /// Casts a ray from Camera.main through Input.mousePosition against the layers in
         /// layerMask (all layers by default). Returns false, with an empty hit, when nothing is
         /// hit or there is no main camera.
