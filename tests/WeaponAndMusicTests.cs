@@ -12,7 +12,7 @@ namespace IslandDefence.Tests
     /// </summary>
     public class WeaponAndMusicTests : SceneTest
     {
-        /// <summary>Runs the game's waves from the given one until some enemy meets the condition.</summary>
+        /// <summary>Runs frames until some enemy meets the condition (null after 4000 frames).</summary>
         private static Enemy WaitForEnemy(System.Func<Enemy, bool> done)
         {
             for (int i = 0; i < 4000; i++)
