@@ -61,8 +61,8 @@ namespace IslandDefence
 
 			// Each panel is placed in screen space above the first corner of its path, raised 9
 			// world units by the offset.
-			groundSpriteParent.parent.transform.position = Camera.main.WorldToScreenPoint (EnemyPathManager.SelectedGroundPath.corners [0] + PREVIEW_PANEL_OFFSET);
-			airSpriteParent.parent.transform.position = Camera.main.WorldToScreenPoint (EnemyPathManager.AirSpawnStart + PREVIEW_PANEL_OFFSET);
+			groundSpriteParent.parent.position = Camera.main.WorldToScreenPoint (EnemyPathManager.SelectedGroundPath.corners [0] + PREVIEW_PANEL_OFFSET);
+			airSpriteParent.parent.position = Camera.main.WorldToScreenPoint (EnemyPathManager.AirSpawnStart + PREVIEW_PANEL_OFFSET);
 		}
 
 		protected static readonly Vector3 PREVIEW_PANEL_OFFSET = new Vector3 (0f, 9f, 0f);
@@ -88,7 +88,7 @@ namespace IslandDefence
 			groundSpriteParent,
 			airSpriteParent;
 
-		protected static readonly Vector2 SPAWN_OFFSET = (Vector2) new Vector3 (-80f, 20f);
+		protected static readonly Vector2 SPAWN_OFFSET = new Vector2 (-80f, 20f);
 
 		private void CreatePreviewParents ()
 		{

@@ -40,8 +40,8 @@ namespace IslandDefence
                 idleTarget = new GameObject("Idle Target").transform;
                 // Parented beside the turret, not under it, so rotating the turret does not move
                 // its own aim point.
-                idleTarget.transform.SetParent(this.transform.parent);
-                idleTarget.transform.position = this.transform.position + this.transform.forward * 10f;
+                idleTarget.SetParent(this.transform.parent);
+                idleTarget.position = this.transform.position + this.transform.forward * 10f;
             }
         }
 
@@ -66,7 +66,7 @@ namespace IslandDefence
                 idleTimer.StopTimer();
                 // The idle point follows the target, so when the target is lost the turret rests
                 // where it last aimed.
-                idleTarget.transform.position = Target.transform.position;
+                idleTarget.position = Target.position;
             }
 
             UpdateYaw();
@@ -102,7 +102,7 @@ namespace IslandDefence
                 }
             }
 
-            YawAxis.transform.rotation = Quaternion.Euler(0f, Mathf.MoveTowards(yaw.y, lookAtRot.y, Time.deltaTime * RotationSpeed), 0f);
+            YawAxis.rotation = Quaternion.Euler(0f, Mathf.MoveTowards(yaw.y, lookAtRot.y, Time.deltaTime * RotationSpeed), 0f);
         }
 
         private void UpdatePitch()
@@ -134,7 +134,7 @@ namespace IslandDefence
 
             newLocalRot = Mathf.Clamp(newLocalRot, MinPitchAngle, MaxPitchAngle);
 
-            PitchAxis.transform.localRotation = Quaternion.Euler(newLocalRot, 0f, 0f);
+            PitchAxis.localRotation = Quaternion.Euler(newLocalRot, 0f, 0f);
         }
 
         private void UpdateInPosition()
@@ -179,7 +179,7 @@ namespace IslandDefence
                 float theta = Random.Range(0f, 360f) * Mathf.Deg2Rad;
                 // A new random point on a 10 unit circle around the turret, at the turret's
                 // height.
-                idleTarget.transform.position = transform.position + new Vector3(Mathf.Cos(theta), 0f, Mathf.Sin(theta)) * 10f;
+                idleTarget.position = transform.position + new Vector3(Mathf.Cos(theta), 0f, Mathf.Sin(theta)) * 10f;
             }
         }
 
