@@ -7,7 +7,7 @@ namespace IslandDefence {
 
         protected const float PARTICLE_SIZE_SCALING = 10.0f;
         protected const float DAMAGE_PARTICLE_EMIT_INTERVAL_PER_HEALTH_POINT = 0.075f;
-        protected const int PARTCILES_ON_DEATH = 15;
+        protected const int PARTICLES_ON_DEATH = 15;
         protected const float END_PARTICLES_SCALE_MOD = 0.75f;
         protected const float PARTICLE_SIZE_ON_DEATH = 80.0f;
 
@@ -52,7 +52,7 @@ namespace IslandDefence {
 
         public void Setup(float maxHealth, Color shardColor, float enemySize, bool isBigUnit = false)
         {
-            // Stored, but not used by the code shown here.
+            // Stored, but not read anywhere.
             damageLimit = maxHealth * DAMAGE_PARTICLE_EMIT_INTERVAL_PER_HEALTH_POINT;
 
             enemyMaxHealth = maxHealth;

@@ -12,8 +12,6 @@ namespace IslandDefence
     /// </summary>
     public class EnemyPathManager : LANBEVIAGameObject
     {
-        public EnemyPathManager() : base() { }
-
         private const float SPAWN_ORB_HUM_VOLUME = 0.5f;
         private const float PATH_RECALCULATION_TIMEOUT = 0.1f;
 

@@ -25,7 +25,7 @@ namespace IslandDefence
         protected static GameObject PauseMenu;
         protected static GameObject CreditsMenu;
 
-        protected static GameObject LoadingSceeen;
+        protected static GameObject LoadingScreen;
 
         public static Transform MENU_PARENT;
         public static Transform IN_GAME_PARENT;
@@ -52,7 +52,7 @@ namespace IslandDefence
             IN_GAME_PARENT = transform.Find("In-Game");
             MENU_PARENT = transform.Find("Menu");
 
-            LoadingSceeen = transform.Find("Loading Screen").gameObject;
+            LoadingScreen = transform.Find("Loading Screen").gameObject;
 
             EventSystem.Subscribe<StartGameEvent>(OnStartGame, this, false);
             EventSystem.Subscribe<GameOverEvent>(OnGameOver, this, false);
@@ -119,14 +119,14 @@ namespace IslandDefence
 
         public static void ShowLoadingScreen()
         {
-            LoadingSceeen.SetActive(true);
+            LoadingScreen.SetActive(true);
         }
 
         public static void HideLoadingScreen()
         {
             // Hiding is left to the LoadingScreen component, while showing simply activates the
             // object.
-            LoadingSceeen.GetComponent<LoadingScreen>().Hide();
+            LoadingScreen.GetComponent<LoadingScreen>().Hide();
         }
 
         #region WINDOW SETUP
