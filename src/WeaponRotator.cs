@@ -83,10 +83,8 @@ namespace IslandDefence
             var target = Target;
             if (target == null) target = idleTarget;
 
-            Quaternion startRot = YawAxis.rotation;
-
             Vector3 yaw = YawAxis.rotation.eulerAngles;
-            Vector3 lookAtRot = Quaternion.LookRotation(target.transform.position - this.transform.position, Vector3.up).eulerAngles;
+            Vector3 lookAtRot = Quaternion.LookRotation(target.position - this.transform.position, Vector3.up).eulerAngles;
 
             // Takes the short way round: from 350 to 10 degrees, 10 becomes 370, a 20 degree turn
             // rather than 340.
@@ -113,7 +111,7 @@ namespace IslandDefence
             if (target == null) target = idleTarget;
 
             Vector3 localRot = PitchAxis.localRotation.eulerAngles;
-            Vector3 lookAtRot = Quaternion.LookRotation(target.transform.position - this.transform.position, Vector3.up).eulerAngles;
+            Vector3 lookAtRot = Quaternion.LookRotation(target.position - this.transform.position, Vector3.up).eulerAngles;
 
             if (Mathf.Abs(lookAtRot.x - localRot.x) > 180f)
             {
@@ -149,7 +147,7 @@ namespace IslandDefence
             var target = Target;
             if (target == null) target = idleTarget;
 
-            var lookAtRot = Quaternion.LookRotation(target.transform.position - this.transform.position, Vector3.up).eulerAngles;
+            var lookAtRot = Quaternion.LookRotation(target.position - this.transform.position, Vector3.up).eulerAngles;
 
             if (PitchAxis == null)
             {
